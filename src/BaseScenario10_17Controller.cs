@@ -15,6 +15,7 @@ public class BaseScenario10_17Controller : MonoBehaviour
     protected string scenarioStateAsString => scenarioController.activeScenario.ToString();
     protected AnimationState mainCharacterAnimState => scenarioController.manInRocket.state;
     protected Transform mainCharacterTransf => scenarioController.manInRocket.transform;
+    protected const int mainTrackIdxForAnims = SceneController.mainTrackIdxForAnims;
 
     public virtual void Init(SceneController scenarioControllerVal)
     {

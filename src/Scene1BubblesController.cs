@@ -460,7 +460,7 @@ public class Scene1BubblesController : MonoBehaviour
 
     void GotoScene2()
     {
-        ((kuthShip.GetComponent<Scene1KuthShipController>()).StartCrash());
+        (kuthShip.GetComponent<Scene1KuthShipController>()).StartCrash();
         SoundManager.instance.PlaySoundByClipName("big_tryaska");
         informationBubbleJalbenor.gameObj_Cached.SetActive(false);
     }

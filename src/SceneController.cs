@@ -113,6 +113,7 @@ public class SceneController : MonoBehaviour
     }
 
     public const int BACKGROUND_Z = 15;
+    public const int mainTrackIdxForAnims = 0;
     private const int MAN_CHARACTER_Z = 11;
     private const float CHARACTER_SCALE = 0.23f;
 

@@ -49,7 +49,7 @@ public class Tweener : IUpdatable
         animationType = animType;
     }
 
-    public Tweener(float time, Action<float> onUpdateCallBack, EAnimationType animType = EAnimationType.ONCE) : 
+    public Tweener(float time, Action<float> onUpdateCallBack = null, EAnimationType animType = EAnimationType.ONCE) : 
         this(new BaseTimer(time, false, null), onUpdateCallBack, animType){
         
     }

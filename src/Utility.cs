@@ -4,7 +4,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 
-public class Utility{
+public static class Utility{
 	/// <summary>
 	/// Camera.main is looked up again whenever the cached camera is destroyed, because Unity's null
 	/// check treats a destroyed object as null.
@@ -131,7 +131,7 @@ public class Utility{
 		transf.localPosition = new Vector3(0,0,transf.localPosition.z);
 	}
 
-	public static void SetZLocalPos(Transform transf, float z){
+	public static void SetZLocalPos(this Transform transf, float z){
 		var pos = transf.localPosition;
 		pos.z = z;
 		transf.localPosition = pos;

@@ -1,0 +1,6 @@
+/// <summary>
+/// Shared game data; the colour holders import it statically.
+/// </summary>
+public static class GameData
+{
+}

@@ -1,0 +1,6 @@
+public interface ISceneObject
+{
+    void ActivateObject();
+    void DisableObject();
+    void ToggleObject(bool enabled);
+}
