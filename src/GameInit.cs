@@ -24,6 +24,7 @@ public class GameInit : MonoBehaviour {
 
         Native.PlayServices.Init();
         IAPController.Init();
+        SteamManager.Init();
 
         // The background and menu survive scene loads, so they are only created when no instance
         // exists yet.

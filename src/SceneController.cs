@@ -282,7 +282,7 @@ public class SceneController : MonoBehaviour
         Resources.UnloadUnusedAssets();
         yield return new WaitForEndOfFrame();
 
-        NextLevel();
+        NextLevel(false);
         ChangeActiveScenario(EScenarioPart.SCENE17_IN_SHIP);
         CameraAnimation.instance.PlayCameraAnimationByAnimationName("MoveToScene17");
         // Fades back in only after the new branch, scenario and camera move are set, so the switch

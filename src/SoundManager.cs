@@ -155,6 +155,7 @@ public class SoundManager {
         if (playingAudioSource != null) {
             Debug.Log(playingAudioSource.Count);
             int count = playingAudioSource.Count;
+            List<float> startVolumes = playingAudioSource.ConvertAll(source => source.volume);
             // Tweener progress is inverted so the multiplier runs from 1 to 0; at 0 the sources
             // are stopped instead.
             System.Action<float> play = (progress) => {
@@ -166,9 +167,7 @@ public class SoundManager {
                         playingAudioSource[i].Stop();
                         continue;
                     }
-                    // Multiplying the current volume each tick compounds, so volume falls faster
-                    // than the raw progress.
-                    playingAudioSource[i].volume *= progress;
+                    playingAudioSource[i].volume = startVolumes[i] * progress;
                 }
             };
             // A zero time stops everything at once because play(1f) inverts to 0.
@@ -182,9 +181,10 @@ public class SoundManager {
     }
 
     public void PauseAll() {
-        // Each pause call replaces the list, so sounds recorded by an earlier pause are no longer
-        // tracked for resume.
-        paused = new List<SoundObject>();
+        // A second pause adds to the list, so sounds paused the first time still resume.
+        if (paused == null) {
+            paused = new List<SoundObject>();
+        }
         audioSourcesPool.ExecuteOnAll((soundObj) => {
             if (soundObj.audioSource.isPlaying) {
                 soundObj.TogglePauseState(true);
@@ -194,7 +194,9 @@ public class SoundManager {
     }
 
     public void PauseAllExceptBackground() {
-        paused = new List<SoundObject>();
+        if (paused == null) {
+            paused = new List<SoundObject>();
+        }
         audioSourcesPool.ExecuteOnAll((soundObj) => {
             if (soundObj.audioSource.isPlaying && soundObj.audioSource != backgroundMusic) {
                 soundObj.TogglePauseState(true);

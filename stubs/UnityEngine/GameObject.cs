@@ -93,6 +93,7 @@ namespace UnityEngine
         Component AddComponentNoMessages(Type type)
         {
             var c = (Component)Activator.CreateInstance(type, true);
+            Object.FillSerializedFields(c);
             c.gameObject = this;
             if (c is Transform t) ReplaceTransform(t);
             else components.Add(c);

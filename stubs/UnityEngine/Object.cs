@@ -149,6 +149,27 @@ namespace UnityEngine
                 ? Activator.CreateInstance(type, true) : RuntimeHelpers.GetUninitializedObject(type);
         }
 
+        // As the engine's serializer does for a new component or asset: serialized fields (public or
+        // [SerializeField]) left null get an empty string, array or list, or a new [Serializable] object.
+        internal static void FillSerializedFields(object target, int depth = 0)
+        {
+            for (Type t = target.GetType(); t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsNotSerialized || f.IsInitOnly || !f.IsPublic && !f.IsDefined(typeof(SerializeField), true) || f.GetValue(target) != null) continue;
+                    Type ft = f.FieldType;
+                    if (ft == typeof(string)) f.SetValue(target, "");
+                    else if (ft.IsArray && ft.GetArrayRank() == 1) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(ft));
+                    else if (depth < 7 && ft.IsClass && ft.IsSerializable && !ft.IsAbstract && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft) && !ft.IsGenericType)
+                    {
+                        object value = Create(ft);
+                        FillSerializedFields(value, depth + 1);
+                        f.SetValue(target, value);
+                    }
+                }
+        }
+
         // Deep copy of plain data ([NonSerialized] fields keep what the new object's initialisers gave); engine objects outside the copied hierarchy are shared.
         internal class Cloner
         {

@@ -11,6 +11,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            FillSerializedFields(so);
             so.name = "";
             return so;
         }
