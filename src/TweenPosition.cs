@@ -89,8 +89,6 @@ public class TweenPosition : MonoBehaviour
 
     public void Animate()
     {
-        // Always starts at fromPos, even when running backward, so the first frame can jump before
-        // Update applies the inverted progress.
         Animate(animationTime, fromPos, null);
     }
 
@@ -117,7 +115,8 @@ public class TweenPosition : MonoBehaviour
         obj.SetActive(true);
         // Overwrites fromPos, so later plain Animate calls start here.
         fromPos = startPos;
-        SetPosition(startPos);
+        // A backward run shows its own start, toPos, at once.
+        SetPosition(forwardDirection ? startPos : toPos);
         timer.Start(time, callback);
     }
 
