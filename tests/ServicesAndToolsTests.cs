@@ -89,7 +89,9 @@ public class DebugToolsTests
         canvas.SetActive(false);
         var panel = new GameObject("Panel");
         panel.transform.SetParent(canvas.transform);
-        panel.AddComponent<TweenPosition>().toPos = new Vector3(0, 100, 0);
+        var tween = panel.AddComponent<TweenPosition>();
+        tween.toPos = new Vector3(0, 100, 0);
+        tween.animationTime = 0.5f;
         var debug = panel.AddComponent<DebugController>();
         debug.soundToggle = Child<Toggle>(panel, "Sound");
         debug.timeScaleSlider = Child<Slider>(panel, "TimeScale");
@@ -131,6 +133,13 @@ public class DebugToolsTests
         Assert.Single(UnityEngine.Object.FindObjectsOfType<DebugController>());
         Assert.Equal(3, debug.selectSceneDropDown.options.Count);
         Assert.True(debug.soundToggle.isOn);
+
+        debug.showHideBtn.onClick.Invoke();
+        Play.Seconds(0.6f);
+        Assert.Equal(new Vector3(0, 100, 0), debug.transform.localPosition);
+        debug.showHideBtn.onClick.Invoke();
+        Play.Seconds(0.6f);
+        Assert.Equal(Vector3.zero, debug.transform.localPosition);
 
         debug.timeScaleSlider.value = 0.5f;
         Assert.Equal(0.5f, Time.timeScale);
