@@ -165,7 +165,7 @@ namespace SpineSerialized
 				Spine.WeightedMeshAttachment result = attachmentLoader.NewWeightedMeshAttachment(skin, Name, getPath);
 				// Only public fields are copied back, and UVs are recomputed afterwards from the
 				// copied region data.
-				Utility.CopyAllFieldsBack<Skin.WeightedMeshAttachment, Spine.WeightedMeshAttachment>(this, result, BindingFlags.Public, true);
+				Utility.CopyAllFieldsBack<Skin.WeightedMeshAttachment, Spine.WeightedMeshAttachment>(this, result, BindingFlags.Instance | BindingFlags.Public, true);
 				result.UpdateUVs();
 				return result;				
 				
@@ -208,7 +208,7 @@ namespace SpineSerialized
 			public Spine.MeshAttachment CastToSpine (Spine.Skin skin, Spine.AttachmentLoader attachmentLoader)
 			{
 				Spine.MeshAttachment result = attachmentLoader.NewMeshAttachment(skin, Name, getPath);
-				Utility.CopyAllFieldsBack<Skin.MeshAttachment, Spine.MeshAttachment>(this, result, BindingFlags.Public, true);
+				Utility.CopyAllFieldsBack<Skin.MeshAttachment, Spine.MeshAttachment>(this, result, BindingFlags.Instance | BindingFlags.Public, true);
 				result.UpdateUVs();
 				return result;		
 			}
@@ -285,7 +285,7 @@ namespace SpineSerialized
 			{
 
 				Spine.BoundingBoxAttachment result = attachmentLoader.NewBoundingBoxAttachment(skin, Name);
-				Utility.CopyAllFieldsBack<Skin.BoundingBoxAttachment, Spine.BoundingBoxAttachment>(this, result, BindingFlags.Public, true);
+				Utility.CopyAllFieldsBack<Skin.BoundingBoxAttachment, Spine.BoundingBoxAttachment>(this, result, BindingFlags.Instance | BindingFlags.Public, true);
 				
 				return result;	
 			}
