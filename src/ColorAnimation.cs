@@ -4,27 +4,9 @@ using UnityEngine;
 /// Tweens the colour of the MeshRenderer's material from fromColor to toColor over animationTime,
 /// with an optional curve. Registered as the scene blackout: forward fades to black.
 /// </summary>
-public class ColorAnimation : MonoBehaviour, ISceneBlackOut
+public class ColorAnimation : ColorTween, ISceneBlackOut
 {
     public MeshRenderer meshRenderer;
-
-    public Color fromColor;
-    public Color toColor;
-
-    public float animationTime;
-
-    public bool disableObjectAtEnd = false;
-
-    public AnimationCurve effectCurve;
-    public bool useCurve = false;
-
-    protected BaseTimer timer;
-
-    protected GameObject obj;
-
-    protected bool forwardDirection = true;
-
-    protected bool inited = false;
 
     public float getAnimationTime { get { return animationTime; } }
 
@@ -32,21 +14,15 @@ public class ColorAnimation : MonoBehaviour, ISceneBlackOut
 
     public GameObject gameObjCached { get { return obj; } }
 
-    protected void Awake()
+    protected override void FindRenderer()
     {
-        Init();
+        if (meshRenderer == null)
+            meshRenderer = GetComponent<MeshRenderer>();
     }
 
-    public void Init()
+    protected override void SetColor(Color color)
     {
-        if (!inited)
-        {
-            inited = true;
-            obj = gameObject;
-            timer = new BaseTimer(animationTime, false, null);
-            if (meshRenderer == null)
-                meshRenderer = GetComponent<MeshRenderer>();
-        }
+        meshRenderer.material.color = color;
     }
 
     /// <summary>
@@ -62,28 +38,7 @@ public class ColorAnimation : MonoBehaviour, ISceneBlackOut
     /// </summary>
     public void Animate(System.Action onComplete, bool forward = true, bool disableObjectAtEnd = false)
     {
-        forwardDirection = forward;
         this.disableObjectAtEnd = disableObjectAtEnd;
-        obj.SetActive(true);
-        meshRenderer.material.color = forward ? fromColor : toColor;
-        timer.Start(animationTime, onComplete);
-    }
-
-    float timerProgress = 0;
-
-    protected void Update()
-    {
-        if (timer.isActive)
-        {
-            timer.Update();
-            timerProgress = forwardDirection ? timer.progress : 1 - timer.progress;
-            meshRenderer.material.color = Color.Lerp(fromColor, toColor, (useCurve ? effectCurve.Evaluate(timerProgress) : timerProgress));
-
-            // A callback that started a new run keeps the timer active: that run ends later.
-            if (timer.isActive == false && disableObjectAtEnd)
-            {
-                obj.SetActive(false);
-            }
-        }
+        StartRun(animationTime, forward, onComplete);
     }
 }
