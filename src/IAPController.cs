@@ -65,6 +65,8 @@ public class IAPController : IStoreListener
 
     public void AddOnPurchaseListener(System.Action<bool> listener)
     {
+        // A listener added again (the menu adds its own at every Buy) is still told once.
+        onProductPurchased -= listener;
         onProductPurchased += listener;
     }
 

@@ -251,12 +251,12 @@ public class MainMenuController : MonoBehaviour
 
         _soundEnabled = !SoundManager.instance.isSoundMuted;
 
-        // Russian is applied at startup whenever it is in the list. Its index becomes the starting
-        // point for the language button. If no entry is Russian, the index stays 0 and nothing is
-        // applied.
+        // The saved language is applied at startup when it is in the list. Its index becomes the
+        // starting point for the language button. If no entry matches, the index stays 0 and
+        // nothing is applied.
         for (var i = 0; i < languages.Length; ++i)
         {
-            if (languages[i].language == SystemLanguage.Russian)
+            if (languages[i].language == (SystemLanguage)SavedData.languageSelected)
             {
                 languages[i].Apply();
                 currentLangugeIndex = i;
@@ -404,6 +404,7 @@ public class MainMenuController : MonoBehaviour
             {
                 if (Input.GetKeyDown(KeyCode.Escape))
                 {
+                    _fromPauseMenu = true;
                     ChangeState(MAIN_MENU_STATE.PAUSE_MENU);
                 }
             }
@@ -670,7 +671,7 @@ public class MainMenuController : MonoBehaviour
     {
         _plusBtnSkeleton.state.Complete -= StartOptionsMenuFadeInComplete;
         ToggleColliders(optionsMenuColliders, true);
-        _chaptersSkeleton.state.SetAnimation(0, "idle", true);
+        _crntIconSkeleton.state.SetAnimation(0, "idle", true);
         _manAndJalbenorSkeleton.state.SetAnimation(0, "idle", true);
         _plusBtnSkeleton.state.SetAnimation(0, "idle", true);
         _leftArrowBtnSkeleton.state.SetAnimation(0, "idle", true);
