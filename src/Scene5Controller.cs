@@ -469,6 +469,7 @@ public class Scene5Controller : SceneObjectBase, IContainStringValuesList {
                 var rayCastPoint = Physics2D.Raycast(worldPoint, Vector2.zero, 0f);
 
                 if (rayCastPoint) {
+                    touchObject = rayCastPoint.transform.gameObject;
                     hasTouch = true;
                 }
             }

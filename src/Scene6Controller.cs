@@ -1264,6 +1264,7 @@ public class Scene6Controller : SceneObjectBase
                     ChangeState(newSceneState);
                 }, 0);
                 _rightHandJalbenorSkeleton.state.SetAnimation(0, detachPartAnimationName, false);
+                SpineAnimationUtils.RegisterSoundEvent(_jalbenorSkeleton.state, soundEventName, "Scene6/", true);
 
                 // The comparison bubble is tied to an event on track 1, so it appears partway
                 // through the detach animation.

@@ -350,7 +350,7 @@ public class Scene9ScenarioController : MonoBehaviour {
 			hit2D = JalbenorUtils.Raycast2D();
 			if(hit2D.transform != null){
 				if(hit2D.transform.CompareTag("Interactive")){
-					hit2D.transform.GetComponent<InteractiveObject>().OnInteraction();
+					hit2D.transform.GetComponent<IInteractiveObject>().OnInteraction();
 
 				}else{
 					// Selection is accepted only during MANS_APPEARS, so a second tap after
