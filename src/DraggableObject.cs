@@ -58,7 +58,7 @@ public class DraggableObject : ClickableObject
       }
       else
       {
-        offset = transfCach.localPosition - transfCach.InverseTransformPoint(JalbenorUtils.mainCamera.ScreenToWorldPoint(Input.mousePosition));
+        offset = transfCach.localPosition - transfCach.parent.InverseTransformPoint(JalbenorUtils.mainCamera.ScreenToWorldPoint(Input.mousePosition));
       }
     }
   }
@@ -102,7 +102,7 @@ public class DraggableObject : ClickableObject
       }
       else
       {
-        position = transfCach.InverseTransformPoint(JalbenorUtils.mainCamera.ScreenToWorldPoint(Input.mousePosition));
+        position = transfCach.parent.InverseTransformPoint(JalbenorUtils.mainCamera.ScreenToWorldPoint(Input.mousePosition));
         position += offset;
         position.z = zPos;
         transfCach.localPosition = position;

@@ -64,7 +64,7 @@ public class PlayAnimationWithDelay : MonoBehaviour
     private void State_Start(Spine.AnimationState state, int trackIndex) {
         // Fires for starts on any track, but only what is current on trackID counts. Another
         // animation there pauses the countdown.
-        if (state.GetCurrent(trackID).animation.name != animationName) {
+        if (state.GetCurrent(trackID) != null && state.GetCurrent(trackID).animation.name != animationName) {
             timer.Pause();
         }
     }
