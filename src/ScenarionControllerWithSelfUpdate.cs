@@ -19,9 +19,9 @@ public class ScenarionControllerWithSelfUpdate : BaseScenarioController
                 }
                 else if (hitResult.transform.CompareTag("Interactive"))
                 {
-                    // Objects tagged "Interactive" must have an InteractiveObject component, or
+                    // Objects tagged "Interactive" must have an IInteractiveObject component, or
                     // this throws.
-                    hitResult.transform.GetComponent<InteractiveObject>().OnInteraction();
+                    hitResult.transform.GetComponent<IInteractiveObject>().OnInteraction();
                 }
                 else
                 {

@@ -487,9 +487,9 @@ public class Scene18ScenarioController : MonoBehaviour
                 }
                 else if (hitResult.transform.CompareTag("Interactive"))
                 {
-                    // Objects tagged "Interactive" are expected to carry an InteractiveObject
+                    // Objects tagged "Interactive" are expected to carry an IInteractiveObject
                     // component.
-                    hitResult.transform.GetComponent<InteractiveObject>().OnInteraction();
+                    hitResult.transform.GetComponent<IInteractiveObject>().OnInteraction();
                 }
                 else
                 {

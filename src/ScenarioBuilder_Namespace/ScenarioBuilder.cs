@@ -202,8 +202,8 @@ namespace ScenarioBuilder_Namespace
         }
 
         /// <summary>
-        /// Init must run before the listeners are wired, because ExternalLogicUnit clears its
-        /// callback in Init.
+        /// Init runs after the listeners are wired, because ExternalLogicUnit clears its callback
+        /// in Init.
         /// </summary>
         public void RunScenario(System.Action onComplete = null)
         {
@@ -213,22 +213,19 @@ namespace ScenarioBuilder_Namespace
             {
                 BaseScenarioUnit currentUnit = compiledUnitsList[i];
 
-                currentUnit.Init(this);
-
                 if (string.IsNullOrEmpty(currentUnit.nextUnitRunType))
                 {
                     int nextUnitIndex = i + 1;
                     // The last unit in the list hands over to the scenario completion callback.
                     currentUnit.SetOnCompleteListener(nextUnitIndex == compiledUnitsList.Count ? onScenarioComplete : () => compiledUnitsList[nextUnitIndex].RunUnit(currentUnit.completeNextImmediately));
                 }
-                else
+                else if (!currentUnit.nextUnitRunType.Equals(STOP_UNIT_KEYWORD))
                 {
-                    if (currentUnit.nextUnitRunType.Equals(STOP_UNIT_KEYWORD))
-                        continue;
-
                     BaseScenarioUnit nextUnit = GetScenarioUnitByName(currentUnit.nextUnitRunType);
                     currentUnit.SetOnCompleteListener(()=> nextUnit.RunUnit(currentUnit.completeNextImmediately));
                 }
+
+                currentUnit.Init(this);
             }
 
             // An empty unit list throws here.
@@ -355,9 +352,9 @@ namespace ScenarioBuilder_Namespace
         /// </summary>
         public void SetupAnimation()
         {
-            skeleton.state.ClearTracks();
             if (skeleton.skeleton == null)
                 skeleton.Initialize(false);
+            skeleton.state.ClearTracks();
             skeleton.skeleton.PoseWithAnimation(animation, 0f, false);
         }
     }
@@ -817,9 +814,9 @@ namespace ScenarioBuilder_Namespace
 
         public void SetupAnimation()
         {
-            skeleton.state.ClearTracks();
             if (skeleton.skeleton == null)
                 skeleton.Initialize(false);
+            skeleton.state.ClearTracks();
             skeleton.skeleton.PoseWithAnimation(animations[0], 0f, false);
         }
 
