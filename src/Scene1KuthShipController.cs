@@ -595,7 +595,7 @@ public class Scene1KuthShipController : MonoBehaviour
             if (touch.phase == TouchPhase.Ended)
             {
                 
-                RaycastHit2D hit = JalbenorUtils.Raycast2D(touch.position);
+                RaycastHit2D hit = JalbenorUtils.Raycast2D((Vector2)JalbenorUtils.mainCamera.ScreenToWorldPoint(touch.position));
                 if (hit)
                 {
                     tempObj = hit.transform.gameObject;

@@ -835,6 +835,7 @@ public class Scene3Controller : SceneObjectBase
 				Native.PlayServices.UnlockAchievement ("ACHIEVEMENT_ID_ALL_PLACES");
 			}
             SoundManager.instance.FadeBackgroundMusicVolume( fadeOutParams, fadeOutTime, true );
+			IN_EXIT_SCENE = true;
 			ChaptersManager.LoadSubChapter( 1 );
 		}
 	}

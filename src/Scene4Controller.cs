@@ -97,6 +97,9 @@ public class Scene4Controller : SceneObjectBase {
 
 	void Awake ()
 	{
+		// Scene 3's exit flag has done its work once the trunk is loaded; only going down sets it again.
+		Scene3Controller.IN_EXIT_SCENE = false;
+
 		// A looping tween over the track's clip length drives the background volume through the
 		// curve for as long as the scene lives.
 		musicInTrunkTweener = new Tweener (new FadeParamsBase (musiInTheTrunkVolumeCurve), SoundManager.instance.GetClipLengthInSecondsByClipPath (backgroundMusicInTheTrunk), true, Tweener.EAnimationType.LOOP);
@@ -596,6 +599,7 @@ public class Scene4Controller : SceneObjectBase {
 			{
 				hit = JalbenorUtils.Raycast2D ();
 				if (hit) {
+					collider = hit.transform.gameObject;
 					processed = true;
 				}
 			}
