@@ -28,7 +28,7 @@ static class Inspector
     public static string Current(SkeletonAnimation anim, int track = 0) => anim.state.GetCurrent(track)?.animation.name;
 
     public static void FreshSounds() =>
-        typeof(SoundManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        Play.ResetGameStatics();
 
     public static string[] SoundsPlaying() =>
         Resources.FindObjectsOfTypeAll<AudioSource>().Where(s => s && s.isPlaying).Select(s => s.clip.name).ToArray();

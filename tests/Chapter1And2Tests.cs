@@ -19,8 +19,7 @@ public class Chapter1And2Tests
     {
         EngineHost.Reset();
         Console.SetOut(log = new System.IO.StringWriter());
-        typeof(SceneBlackOutInstanceHolder).GetProperty("BlACK_OUT_EFFECT").SetValue(null, null);
-        typeof(SoundManager).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        Play.ResetGameStatics();
         Play.MainCamera();
 
         var paths = ScriptableObject.CreateInstance<SoundFilesPathsData>();

@@ -113,8 +113,7 @@ public class Chapter3To5Tests
     static ChaptersManager World(params CameraAnimation.AnimationData[] cameraAnimations)
     {
         EngineHost.Reset();
-        SetStatic(typeof(SoundManager), "_instance", null);
-        SetStatic(typeof(SceneBlackOutInstanceHolder), "BlACK_OUT_EFFECT", null);
+        Play.ResetGameStatics();
         var paths = ScriptableObject.CreateInstance<SoundFilesPathsData>();
         paths.filesPaths = new[] { new SoundFilesPathsData.FilePath("upalo", "Scene6/upalo"), new SoundFilesPathsData.FilePath("rocket", "Shared/rocket") };
         paths.soundsWithOverriddenVolume = new SoundFilesPathsData.OverriddenVolume[0];

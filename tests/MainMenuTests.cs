@@ -424,11 +424,9 @@ public class MainMenuTests : IDisposable
 
     static void ResetStatics()
     {
+        Play.ResetGameStatics();
         typeof(MainMenuController).GetProperty("instance").SetValue(null, null);
-        typeof(SceneBlackOutInstanceHolder).GetProperty("BlACK_OUT_EFFECT").SetValue(null, null);
         typeof(BackgroundInstances).GetProperty("mainInstance").SetValue(null, null);
-        typeof(SoundManager).GetField("_instance", All).SetValue(null, null);
-        typeof(IAPController).GetField("m_StoreController", All).SetValue(null, null);
     }
 
     static GameObject Background()

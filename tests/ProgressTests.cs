@@ -260,7 +260,7 @@ public class ProgressTests : IDisposable
     public void StoreNotInitialised_BuyTellsFalseAtOnce_AndAFailedInitialisationIsRetriedASecondLater()
     {
         EngineHost.Reset();
-        ResetStore();
+        Play.ResetGameStatics();
         IAPController.Init();
         EngineHost.Reset(); // drops the store's answer: this initialisation never completes
         StoreStandIn.MarkPaidForTest(FULL_VERSION);
@@ -282,7 +282,7 @@ public class ProgressTests : IDisposable
     public void RestoreAndConfirmPendingPurchase_OnlyLogBeforeInitialisation_ConfirmFindsTheProductAfter()
     {
         EngineHost.Reset();
-        ResetStore();
+        Play.ResetGameStatics();
         IAPController.Init();
         bool? told = null;
         IAPController.instance.AddOnPurchaseListener(result => told = result);
@@ -308,8 +308,7 @@ public class ProgressTests : IDisposable
     /// <summary>Leaves no store, menu, blackout or background of these tests to the next test class.</summary>
     public void Dispose()
     {
-        ResetStore();
-        SetStatic(typeof(SceneBlackOutInstanceHolder), "BlACK_OUT_EFFECT", null);
+        Play.ResetGameStatics();
         SetStatic(typeof(BackgroundInstances), "mainInstance", null);
         SetStatic(typeof(BackgroundInstances), "rotatableInstance", null);
         SetStatic(typeof(MainMenuController), "instance", null);
@@ -324,7 +323,7 @@ public class ProgressTests : IDisposable
     void Boot(bool paid = false)
     {
         EngineHost.Reset();
-        ResetStore();
+        Play.ResetGameStatics();
         if (paid)
             StoreStandIn.MarkPaidForTest(FULL_VERSION);
 
@@ -333,10 +332,8 @@ public class ProgressTests : IDisposable
         var fade = blackOut.AddComponent<ColorAnimation>();
         fade.animationTime = 0.3f;
         fade.toColor = new Color(0, 0, 0, 1);
-        SetStatic(typeof(SceneBlackOutInstanceHolder), "BlACK_OUT_EFFECT", null);
         SceneBlackOutInstanceHolder.SetBlackOutEffect(fade);
 
-        SetStatic(typeof(SoundManager), "_instance", null);
         SetStatic(typeof(BackgroundInstances), "mainInstance", Background("Main"));
         SetStatic(typeof(BackgroundInstances), "rotatableInstance", Background("Rotatable"));
 
@@ -371,12 +368,6 @@ public class ProgressTests : IDisposable
     {
         foreach (string n in numbers)
             EngineHost.SetResource("Chapters/Chapter_" + n, new GameObject("Chapter_" + n));
-    }
-
-    static void ResetStore()
-    {
-        SetStatic(typeof(IAPController), "m_StoreController", null);
-        SetStatic(typeof(IAPController), "m_StoreExtensionProvider", null);
     }
 
     static string Log(Action action)

@@ -64,10 +64,7 @@ static class ScenarioStage
     /// <summary>Game statics that outlive the engine's reset: the sound manager, blackout and (paid) store of a test.</summary>
     public static void ClearStatics()
     {
-        SetStatic(typeof(SoundManager), "_instance", null);
-        SetStatic(typeof(SceneBlackOutInstanceHolder), "<BlACK_OUT_EFFECT>k__BackingField", null);
-        SetStatic(typeof(IAPController), "m_StoreController", null);
-        SetStatic(typeof(IAPController), "m_StoreExtensionProvider", null);
+        Play.ResetGameStatics();
     }
 
     public static GameObject Inactive(string name, out GameObject go, Transform parent = null)
@@ -154,7 +151,6 @@ static class ScenarioStage
         throw new MissingFieldException(target.GetType().Name, field);
     }
 
-    static void SetStatic(Type type, string field, object value) { type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value); }
 
     // ---- units as the inspector sets them ----
 

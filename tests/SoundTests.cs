@@ -12,7 +12,7 @@ static class Sound
     /// the test put under their paths): its static is cleared.</summary>
     public static SoundManager Anew()
     {
-        typeof(SoundManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        Play.ResetGameStatics();
         return SoundManager.instance;
     }
 
@@ -501,7 +501,6 @@ public class FishMusicFilterTests
     static GameController5_9 Chapter5()
     {
         Sound.Anew();
-        typeof(SceneBlackOutInstanceHolder).GetProperty("BlACK_OUT_EFFECT").SetValue(null, null);
         Camera camera = Play.MainCamera();
         camera.gameObject.SetActive(false);
         var scaler = camera.gameObject.AddComponent<CameraScaler>();

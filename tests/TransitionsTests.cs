@@ -11,7 +11,7 @@ public class TransitionsTests
     static ColorAnimation RegisterBlackOut(float time)
     {
         // The holder keeps the first registered effect for the whole run: drop the one of an earlier test.
-        typeof(SceneBlackOutInstanceHolder).GetProperty("BlACK_OUT_EFFECT").SetValue(null, null);
+        Play.ResetGameStatics();
         var go = new GameObject("BlackOut");
         go.SetActive(false);
         go.AddComponent<MeshRenderer>();

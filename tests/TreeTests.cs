@@ -270,10 +270,7 @@ public class TreeTests
 
     static SceneController Tree(int chapter)
     {
-        typeof(SoundManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        typeof(IAPController).GetField("m_StoreController", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        typeof(IAPController).GetField("m_StoreExtensionProvider", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        typeof(SceneBlackOutInstanceHolder).GetProperty("BlACK_OUT_EFFECT").SetValue(null, null);
+        Play.ResetGameStatics();
 
         bubbleCount = 0;
         Camera camera = Play.MainCamera();
