@@ -8,16 +8,6 @@ using Xunit;
 /// <summary>The inspector's part for the behaviour tests: private serialized fields, objects set up asleep.</summary>
 static class Inspector
 {
-    public static void Set(object target, string field, object value)
-    {
-        for (var t = target.GetType(); t != null; t = t.BaseType)
-        {
-            var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            if (f != null) { f.SetValue(target, value); return; }
-        }
-        throw new System.MissingFieldException(field);
-    }
-
     public static GameObject Asleep(string name)
     {
         var go = new GameObject(name);
@@ -101,7 +91,7 @@ public class TapTargetTests
     {
         Play.MainCamera();
         var controller = new GameObject("JalbenorInteractive").AddComponent<JalbenorInteractiveController>();
-        Inspector.Set(controller, "interactiveBoneFollower", new GameObject("follower").AddComponent<BoneFollower>());
+        Play.Set(controller, "interactiveBoneFollower", new GameObject("follower").AddComponent<BoneFollower>());
         return controller;
     }
 
@@ -144,7 +134,7 @@ public class TapTargetTests
         interactive.animationOnInteraction = "bite";
         interactive.blockIfThisAnimationPlaying = "swim";
         var bubbles = Play.Skeleton(new GameObject("bubbles"));
-        Inspector.Set(interactive, "additionalSkeletons", new[] { new InteractiveObjectsWithAdditionalSkeletons.SkeletonAndTrackID { skeleton = bubbles, trackID = 2 } });
+        Play.Set(interactive, "additionalSkeletons", new[] { new InteractiveObjectsWithAdditionalSkeletons.SkeletonAndTrackID { skeleton = bubbles, trackID = 2 } });
         fish.SetActive(true);
 
         anim.state.SetAnimation(1, "swim", false);
@@ -237,8 +227,8 @@ public class TapTargetTests
         fish.parameters.movementTime = new FloatRange(2f, 2f);
         fish.parameters.movementCurveParams = new FadeParamsBase(AnimationCurve.Linear(0, 0, 1, 1));
         fish.parameters.movementOffset = new Vector3(4, 0, 0);
-        Inspector.Set(fish, "rigidBody", body);
-        Inspector.Set(fish, "transformCach", go.transform);
+        Play.Set(fish, "rigidBody", body);
+        Play.Set(fish, "transformCach", go.transform);
         go.SetActive(true);
 
         Play.Seconds(0.5f);
@@ -263,7 +253,7 @@ public class TapTargetTests
         Controller();
         var trail = new GameObject("starTrail");
         trail.transform.SetParent(Inspector.Asleep("prefabs").transform);
-        Inspector.Set(trail.AddComponent<ParticleController>(), "particles", trail.AddComponent<ParticleSystem>());
+        Play.Set(trail.AddComponent<ParticleController>(), "particles", trail.AddComponent<ParticleSystem>());
         var effects = Inspector.Asleep("Effects").AddComponent<EffectsManager>();
         effects.effectsInfo = new[] { new EffectInfo { effectPrefab = trail, precreatedCount = 1 } };
         effects.gameObject.SetActive(true);
@@ -276,9 +266,9 @@ public class TapTargetTests
         settings.trailEffect = "starTrail";
         var go = TapTarget("star", new Vector3(1, 2, 0));
         var star = go.AddComponent<StarOnTheTreeInteractive>();
-        Inspector.Set(star, "_collider", go.GetComponent<BoxCollider2D>());
-        Inspector.Set(star, "_rigidBody", go.AddComponent<Rigidbody2D>());
-        Inspector.Set(star, "paramsObject", settings);
+        Play.Set(star, "_collider", go.GetComponent<BoxCollider2D>());
+        Play.Set(star, "_rigidBody", go.AddComponent<Rigidbody2D>());
+        Play.Set(star, "paramsObject", settings);
         go.SetActive(true);
 
         Play.Tap(new Vector3(1, 2, 0));
@@ -306,7 +296,7 @@ public class ClickAndDragTests
     {
         go.SetActive(false);
         var drag = go.AddComponent<DraggableObject>();
-        Inspector.Set(drag, "useWorldPosition", world);
+        Play.Set(drag, "useWorldPosition", world);
         go.SetActive(true);
         drag.ToggleEnabledState(true);
         return drag;
@@ -430,10 +420,10 @@ public class DelayAndBubbleTests
         var delayed = go.AddComponent<PlayAnimationWithDelay>();
         delayed.animationName = "blink";
         delayed.randomDelay = new FloatRange(delay, delay);
-        Inspector.Set(delayed, "trackID", track);
-        Inspector.Set(delayed, "autoStart", true);
-        Inspector.Set(delayed, "playAutomaticallyWhenNoAnimation", watch);
-        Inspector.Set(delayed, "playAutomaticallyStartDelay", 0.5f);
+        Play.Set(delayed, "trackID", track);
+        Play.Set(delayed, "autoStart", true);
+        Play.Set(delayed, "playAutomaticallyWhenNoAnimation", watch);
+        Play.Set(delayed, "playAutomaticallyStartDelay", 0.5f);
         go.SetActive(true);
         return anim;
     }
@@ -634,8 +624,8 @@ public class SkeletonPartsTests
         multiple.autoStart = true;
         multiple.targetTransforms = new[] { new SetOffsetBySpineBone_Multiple.OffsettedTransform { targetTransf = ring, constantOffset = Vector3.up } };
         var scale = go.AddComponent<SetSkeletonScale>();
-        Inspector.Set(scale, "scaleByBone", "hand");
-        Inspector.Set(scale, "scale", 2f);
+        Play.Set(scale, "scaleByBone", "hand");
+        Play.Set(scale, "scale", 2f);
         var light = go.AddComponent<SetLightForHiddenTexture>();
         light.lightTransform = collider.transform;
         light.lightedObjectRenderer = go.AddComponent<MeshRenderer>();
@@ -686,7 +676,7 @@ public class SkeletonPartsTests
         Assert.Equal(-1f, collider.transform.position.x);
 
         var holder = new SpineBonePositionHolder();
-        Inspector.Set(holder, "boneName", "hand");
+        Play.Set(holder, "boneName", "hand");
         go.transform.position = new Vector3(10, 0, 0);
         go.transform.localEulerAngles = new Vector3(0, 0, 90);
         holder.Init(anim);

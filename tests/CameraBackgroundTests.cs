@@ -2,16 +2,12 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Play;
 using Data = CameraAnimation.AnimationData;
 
 [Collection("Engine")]
 public class CameraBackgroundTests
 {
-    /// <summary>Sets a serialized private field, as the prefab holds it.</summary>
-    static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
-    }
 
     static void Near(Vector3 expected, Vector3 actual)
     {

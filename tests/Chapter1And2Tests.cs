@@ -4,6 +4,7 @@ using System.Reflection;
 using Spine.Unity;
 using UnityEngine;
 using Xunit;
+using static Play;
 
 /// <summary>Chapters 1 and 2: the ship's flight, the planet, the maze and the trunk.</summary>
 [Collection("Engine")]
@@ -122,10 +123,6 @@ public class Chapter1And2Tests
         return added;
     }
 
-    static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, ALL).SetValue(target, value);
-    }
 
     static T Get<T>(object target, string field)
     {

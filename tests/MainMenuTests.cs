@@ -6,6 +6,7 @@ using Spine.Unity;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
+using static Play;
 
 /// <summary>The main menu, started as the first scene starts it (GameInit builds the background and
 /// the menu from their prefabs) and driven by taps, keys and frames.</summary>
@@ -565,10 +566,6 @@ public class MainMenuTests : IDisposable
         return entry;
     }
 
-    static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, All).SetValue(target, value);
-    }
 
     static object Get(object target, string field) { return target.GetType().GetField(field, All).GetValue(target); }
 

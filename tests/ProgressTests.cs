@@ -5,6 +5,7 @@ using Spine.Unity;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
+using static Play;
 
 /// <summary>Saved progress, chapter loading with the trial lock, and the full-version purchase.</summary>
 [Collection("Engine")]
@@ -287,13 +288,13 @@ public class ProgressTests : IDisposable
         bool? told = null;
         IAPController.instance.AddOnPurchaseListener(result => told = result);
 
-        string before = Log(() =>
+        string before = Play.Logged(() =>
         {
             IAPController.instance.RestorePurchases();
             IAPController.instance.ConfirmPendingPurchase();
         });
         Play.Frames(1);
-        string after = Log(() =>
+        string after = Play.Logged(() =>
         {
             IAPController.instance.RestorePurchases();
             IAPController.instance.ConfirmPendingPurchase();
@@ -370,20 +371,6 @@ public class ProgressTests : IDisposable
             EngineHost.SetResource("Chapters/Chapter_" + n, new GameObject("Chapter_" + n));
     }
 
-    static string Log(Action action)
-    {
-        TextWriter console = Console.Out;
-        var log = new StringWriter();
-        Console.SetOut(log);
-        try { action(); }
-        finally { Console.SetOut(console); }
-        return log.ToString();
-    }
-
-    static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-    }
 
     static void SetStatic(Type type, string member, object value)
     {

@@ -7,6 +7,7 @@ using Spine.Unity;
 using UnityEngine;
 using UnityEngine.Events;
 using Xunit;
+using static Play;
 using static ScenarioStage;
 using Kind = ScenarioBuilder_Namespace.ScenarioBuilder.EScenarioUnitType;
 
@@ -139,16 +140,6 @@ static class ScenarioStage
         object value = type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
         FillObject(value, owner, depth + 1);
         return value;
-    }
-
-    public static void Set(object target, string field, object value)
-    {
-        for (Type type = target.GetType(); type != null; type = type.BaseType)
-        {
-            FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (info != null) { info.SetValue(target, value); return; }
-        }
-        throw new MissingFieldException(target.GetType().Name, field);
     }
 
 

@@ -35,7 +35,7 @@ public class AchievementsAndSteamTests
     public void SteamWithoutClientStaysUninitialisedAndSaysWhy()
     {
         EngineHost.Reset();
-        string log = Logged(() =>
+        string log = Play.Logged(() =>
         {
             SteamManager.Init();
             Play.Frames(2);
@@ -45,7 +45,7 @@ public class AchievementsAndSteamTests
         Assert.Contains("SteamAPI_Init() failed", log);
 
         // A failed start may be tried again: the second Init is not refused as a double start.
-        log = Logged(SteamManager.Init);
+        log = Play.Logged(SteamManager.Init);
         Assert.DoesNotContain("twice", log);
         Assert.False(SteamManager.Initialized);
         Assert.Single(UnityEngine.Object.FindObjectsOfType<SteamManager>());
@@ -61,22 +61,6 @@ public class AchievementsAndSteamTests
 
         Assert.False(SteamManager.Initialized);
         Assert.Empty(UnityEngine.Object.FindObjectsOfType<SteamManager>());
-    }
-
-    internal static string Logged(Action action)
-    {
-        TextWriter console = Console.Out;
-        var log = new StringWriter();
-        Console.SetOut(log);
-        try
-        {
-            action();
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-        return log.ToString();
     }
 }
 
@@ -251,7 +235,7 @@ public class EffectsTests
         EngineHost.Reset();
         EffectsManager manager = MakeManager(false);
 
-        string log = AchievementsAndSteamTests.Logged(() => manager.PlayEffectAtPos("Smoke", Vector3.zero));
+        string log = Play.Logged(() => manager.PlayEffectAtPos("Smoke", Vector3.zero));
 
         Assert.Contains("There is no effects with ID = Smoke", log);
         Assert.Null(manager.GetEffect("Smoke"));

@@ -5,6 +5,7 @@ using Spine.Unity;
 using UnityEngine;
 using UnityEngine.Audio;
 using Xunit;
+using static Play;
 
 static class Sound
 {
@@ -481,10 +482,6 @@ public class SoundComponentTests
 [Collection("Engine")]
 public class FishMusicFilterTests
 {
-    static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
-    }
 
     static BackgroundController Background(string name, Camera camera)
     {

@@ -7,6 +7,7 @@ using Spine.Unity;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
+using static Play;
 using Part = SceneController.EScenarioPart;
 
 /// <summary>Chapters 6 to 8: the tree (scenes 10 to 17), its branches and the ship.</summary>
@@ -498,8 +499,4 @@ public class TreeTests
         return component;
     }
 
-    static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-    }
 }
