@@ -116,9 +116,18 @@ public class TreeTests
         Choose(tree.leftArrowBubble);
         Assert.True(Offers(tree.handBubble));
         Assert.Equal(Part.BRANCH8_POINT2, tree.activeScenario);
-        Choose(tree.leftArrowBubble, tree.handUpBubble, tree.gearBubble, tree.upArrowBubble);
+        Choose(tree.leftArrowBubble, tree.handUpBubble, tree.gearBubble);
+        var music = (AudioSource)typeof(SoundManager).GetField("backgroundMusic", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(SoundManager.instance);
+        Assert.Equal(SoundManager.MUSIC_SOUND_LVL, music.volume);
 
-        Assert.True(Offers(tree.eyeBubble));
+        // The lid throw plays its sound from the shipped sound data and fades the tree music out.
+        string log = Play.Logged(() =>
+        {
+            Choose(tree.upArrowBubble);
+            Assert.True(Offers(tree.eyeBubble));
+        });
+        Assert.DoesNotContain("Exception", log);
+        Assert.Equal(0, music.volume);
         Assert.Equal(Part.BRANCH9_JUST_CAME, tree.activeScenario);
     }
 
@@ -275,7 +284,6 @@ public class TreeTests
 
         bubbleCount = 0;
         Camera camera = Play.MainCamera();
-        Sounds();
         Backgrounds(camera);
         var menu = new GameObject("Menu");
         menu.AddComponent<MeshRenderer>();
@@ -333,7 +341,7 @@ public class TreeTests
         tree.headBoneName = "golova";
         Set(tree, "chapterObjects", Branches.Select((b, i) => JsonUtility.FromJson<ChapterObjectData10_17>(
             "{\"resourcesObjectName\":\"" + b + "\",\"unloadAfterScenarioPart\":" + (int)UnloadAfter[i] + "}")).ToArray());
-        tree.objectsOnTree = Skeleton(Child(root.transform, "Tree").transform, "ObjectsOnTree", null);
+        tree.objectsOnTree = Skeleton(Child(root.transform, "Tree").transform, "ObjectsOnTree", Play.Data(1f, "15_ka4eli_vverh brosok_krishki_sound@0.5"));
 
         // The hero's art faces left: his turning bone is mirrored in the setup pose.
         var man = Play.Data(1f, "polet2 vikhlop1_sound@0.5", "11_v_dom iz_doma@0.5", "17_zaglyanul 17_ztm@0.5");
@@ -358,19 +366,6 @@ public class TreeTests
         Fill(branch, root.transform);
         EngineHost.SetResource(ChaptersManager.CHAPTERS_OBJECTS_FOLDER + name, root);
         root.SetActive(true);
-    }
-
-    static void Sounds()
-    {
-        var paths = ScriptableObject.CreateInstance<SoundFilesPathsData>();
-        paths.filesPaths = new[] { "rocket", "vikhlop1", "rik", "vor_sun" }.Select(n => new SoundFilesPathsData.FilePath(n, "Tree/" + n)).ToArray();
-        paths.soundsWithOverriddenVolume = new SoundFilesPathsData.OverriddenVolume[0];
-        EngineHost.SetResource("Sounds/SoundFilesPathsData", paths);
-        var parameters = ScriptableObject.CreateInstance<SoundParamsScriptableObj>();
-        parameters.singleInteractiveBubble_Sound = "Bubbles/single";
-        parameters.groupOfInteractiveBubbles_Sound = "Bubbles/group";
-        parameters.storyBubbles = new string[0];
-        EngineHost.SetResource("Sounds/SoundParams", parameters);
     }
 
     static void Backgrounds(Camera camera)
