@@ -863,6 +863,7 @@ public class MainMenuController : MonoBehaviour
         _plusBtnSkeleton.state.Complete -= OptionsMenuGotoStartMenuFadeOutComplete;
         _soundOnSkeleton.gameObj_Cached.SetActive(false);
         _soundSkeleton.gameObj_Cached.SetActive(false);
+        _crntIconSkeleton.gameObj_Cached.SetActive(false);
         optionsMenuObject.SetActive(false);
         ChangeState(MAIN_MENU_STATE.START_MENU);
     }

@@ -99,6 +99,10 @@ public class MainMenuTests : IDisposable
         Assert.False(Find("OptionsMenu").activeSelf);
         Assert.True(Find("StartGameBtn").activeSelf);
         Assert.Equal("START_MENU", State());
+
+        // Back in the options only the chapters icon shows: the icon left on show went off.
+        OpenOptions();
+        Assert.Equal(new[] { "ChaptersIcon" }, right.Where(icon => Find(icon).activeSelf));
         NoExceptions();
     }
 
