@@ -58,9 +58,16 @@ public class DraggableObject : ClickableObject
       }
       else
       {
-        offset = transfCach.localPosition - transfCach.parent.InverseTransformPoint(JalbenorUtils.mainCamera.ScreenToWorldPoint(Input.mousePosition));
+        offset = transfCach.localPosition - PointerInParentSpace();
       }
     }
+  }
+
+  // The pointer in the space of localPosition: the parent's, or the world's for a root object.
+  Vector3 PointerInParentSpace()
+  {
+    Vector3 pointer = JalbenorUtils.mainCamera.ScreenToWorldPoint(Input.mousePosition);
+    return (transfCach.parent != null) ? transfCach.parent.InverseTransformPoint(pointer) : pointer;
   }
 
   public override void AddListener(UnityAction listener)
@@ -102,7 +109,7 @@ public class DraggableObject : ClickableObject
       }
       else
       {
-        position = transfCach.parent.InverseTransformPoint(JalbenorUtils.mainCamera.ScreenToWorldPoint(Input.mousePosition));
+        position = PointerInParentSpace();
         position += offset;
         position.z = zPos;
         transfCach.localPosition = position;

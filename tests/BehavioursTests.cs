@@ -348,7 +348,7 @@ public class ClickAndDragTests
     }
 
     [Fact]
-    public void LocalModeKeepsTheObjectUnderThePointerInsideAMovedScaledParent()
+    public void LocalModeKeepsTheObjectUnderThePointerInsideAMovedScaledParentOrAtTheRoot()
     {
         EngineHost.Reset();
         Play.MainCamera();
@@ -364,6 +364,16 @@ public class ClickAndDragTests
         Pointer(new Vector3(2, 1, 0));
         Play.Frames(3);
         Assert.Equal(new Vector3(2, 0.5f, 0.5f), go.transform.localPosition);
+
+        // A root object's local position is its world position.
+        var root = new GameObject("loose piece");
+        root.transform.position = new Vector3(-4, -5, 0.5f);
+        var rootDrag = Draggable(root, false);
+        Press(rootDrag, new Vector3(-5, -5, 0));
+        Pointer(new Vector3(-3, -4, 0));
+        EngineHost.SetMouseButton(0, false);
+        Play.Frames(1);
+        Assert.Equal(new Vector3(-2, -4, 0.5f), root.transform.position);
     }
 
     [Fact]
