@@ -11,6 +11,10 @@ public class TimeScaler : MonoBehaviour {
 	
 	// Update is called once per frame
 	void Update () {
-	
+		if (readTimeScale) {
+			timeScaleVal = Time.timeScale;
+		} else {
+			Time.timeScale = timeScaleVal;
+		}
 	}
 }

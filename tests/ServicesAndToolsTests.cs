@@ -160,6 +160,22 @@ public class DebugToolsTests
         Play.Frames(1);
         Assert.Matches(@"^Alloc:\d+ Reserved:\d+$", memoryText.text);
     }
+
+    [Fact]
+    public void TimeScalerSetsTheTimeScaleOrReadsItBack()
+    {
+        EngineHost.Reset();
+        var scaler = new GameObject("TimeScaler").AddComponent<TimeScaler>();
+        scaler.timeScaleVal = 3f;
+        Play.Frames(1);
+        Assert.Equal(3f, Time.timeScale);
+
+        scaler.readTimeScale = true;
+        Time.timeScale = 0.5f;
+        Play.Frames(1);
+        Assert.Equal(0.5f, scaler.timeScaleVal);
+        Assert.Equal(0.5f, Time.timeScale);
+    }
 }
 
 [Collection("Engine")]
