@@ -42,10 +42,10 @@ public class AnimationsSequencyInteractive : MonoBehaviour, IInteractiveObject
 
 		if (startFirst) 
 		{
-			// The first animation plays at once and the index moves on, so the first tap plays the
-			// second entry.
+			// The first animation plays at once and the index moves on, wrapping as a tap does, so
+			// the first tap plays the second entry.
 			targetSkeleton.state.SetAnimation(trackIndex, animationsList[currentAnimationIndex], looped);
-			currentAnimationIndex++;
+			currentAnimationIndex = (currentAnimationIndex + 1) % animationsList.Length;
 		}
 	}
 

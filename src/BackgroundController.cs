@@ -34,7 +34,7 @@ public partial class BackgroundController : MonoBehaviour, IMainBackground, IRot
 		List<Renderer> renderers;
 		Vector3 moveDir = Vector3.right;
 
-		Camera camera;
+		internal Camera camera;
 
 		public bool useSpeedBySize;
 		public AnimationCurve speedBySizeCurve;
@@ -253,6 +253,9 @@ public partial class BackgroundController : MonoBehaviour, IMainBackground, IRot
 			spawnZone.SetParent(transform);
 			spawnZone.position = myCamera.ViewportToWorldPoint(new Vector3(0, 0.5f, 0));
 		}
+		// Stars and lines take their spawn points before their own Init, and a zero spawn zone is
+		// fitted to the camera.
+		stars.camera = spaceLines.camera = myCamera;
 
 		SpawnStars();
 

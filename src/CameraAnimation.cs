@@ -209,9 +209,10 @@ public class CameraAnimation : MonoBehaviour
         // ignored.
         BaseCameraAnimation anim = animData.GetCameraAnimation(animData.useCalculatedOrthSize ? cameraScaler.calculatedOrthoSize : cameraComponent.orthographicSize, defaultCameraOrthoSize);
         anim.Play(cameraComponent, reverse, animationEndListener);
-        // Each play adds an entry. Replaying a cached animation before it ends adds the same
-        // object twice, so it is updated twice per frame.
-        activeAnimations.Add(anim);
+        // A cached animation replayed before it ends restarts in its entry rather than taking a
+        // second one.
+        if (!activeAnimations.Contains(anim))
+            activeAnimations.Add(anim);
     }
 
     public float PlayAnimation(string animationName, bool reverse = false, Action animationEndListener = null)

@@ -53,8 +53,8 @@ public class BaseCameraAnimation
         }
         reversed = reverse;
 
-        // A zero duration jumps straight to the end and fires completion without going through the
-        // timer.
+        // A zero duration jumps straight to the end (the start when reversed) and fires completion
+        // without going through the timer.
         if(this.time == 0)
         {
             ExecuteInOneFrame();
@@ -133,7 +133,7 @@ public class MoveCameraAnimation : BaseCameraAnimation
 
     public override void ExecuteInOneFrame()
     {
-        SetCameraPosition(endPos);
+        SetCameraPosition(reversed ? startPos : endPos);
         OnAnimationEnd();
     }
 
@@ -159,12 +159,13 @@ public class MoveCameraAnimation : BaseCameraAnimation
     {
         if(timer.isActive)
         {
-            // The base call may fire the end listener before the final position is applied this
-            // frame.
-            base.Update();
+            timer.Update();
              
-            // In reverse, progress runs from end to start on the same curve.
+            // In reverse, progress runs from end to start on the same curve. The end listener
+            // fires once the final position is applied.
             SetCameraPosition(Vector3.Lerp(startPos, endPos, animationCurve.Evaluate(reversed ? (1 - timer.progress) : timer.progress)));
+            if (!timer.isActive)
+                OnAnimationEnd();
 
             return !timer.isActive;
         }
@@ -200,7 +201,7 @@ public class OrthoSizeCameraAnimation : BaseCameraAnimation
 
     public override void ExecuteInOneFrame()
     {
-        camera.orthographicSize = endOrthoSize;
+        camera.orthographicSize = reversed ? startOrthoSize : endOrthoSize;
         OnAnimationEnd();
     }
 
@@ -213,9 +214,11 @@ public class OrthoSizeCameraAnimation : BaseCameraAnimation
     {
         if (timer.isActive)
         {
-            base.Update();
-            // Applies the final size after base.Update has already fired completion.
+            timer.Update();
+            // Completion fires once the final size is applied.
             camera.orthographicSize = Mathf.Lerp(startOrthoSize, endOrthoSize, animationCurve.Evaluate(reversed ? (1 - timer.progress) : timer.progress));
+            if (!timer.isActive)
+                OnAnimationEnd();
 
             return !timer.isActive;
         }

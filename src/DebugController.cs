@@ -123,7 +123,7 @@ public class DebugController : MonoBehaviour {
       screenBlackout.Animate(() => { SceneManager.LoadScene(selectSceneDropDown.value); }, true);
     } else {
       // Only the direct load is timed. The blackout path loads later, in the animation callback.
-      stopWatch.Start();
+      stopWatch.Restart();
       SceneManager.LoadScene(selectSceneDropDown.value);
       //based on Value indexes dropdown and the build indexes of the scenes are the sam!!
     }

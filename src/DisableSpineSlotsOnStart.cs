@@ -39,8 +39,8 @@ public class DisableSpineSlotsOnStart : MonoBehaviour
 		}
         foreach (var item in disabledSlots) {
             foreach (var slot in skeletonAnimation.skeleton.slots) {
-                // Slots are matched by the name of their current attachment, not by the slot name.
-                if (slot.Attachment != null && slot.Attachment.Name == item) {
+                // Slots are matched by the slot name that the slot picker gives.
+                if (slot.Attachment != null && slot.Data.Name == item) {
                     slot.Attachment = null;
                 }
             }

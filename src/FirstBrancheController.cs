@@ -148,7 +148,7 @@ public class FirstBrancheController : BaseScenario10_17Controller
                 SpineAnimationUtils.RegisterAnimationEvent(starCharacter.state, "povorot_vpravo2",
                     () =>
                     {
-                        scenarioController.SetLookDirectionForMainCharacter(false, scenarioController.headBoneOfMainCharacter);
+                        scenarioController.SetLookDirectionForMainCharacter(true, scenarioController.headBoneOfMainCharacter);
                     });
                 SpineAnimationUtils.RegisterAnimationEvent(starCharacter.state, "to4ka3",
                     () =>

@@ -40,10 +40,12 @@ public class FishStationWindowsController : MonoBehaviour
 
     /// <summary>
     /// The incoming windows move in front (z 1) of the outgoing ones (z 2) while they fade in. The
-    /// old set is disabled only once the animation ends.
+    /// old set is disabled only once the animation ends; the set already shown stays as it is.
     /// </summary>
     void ShowWindows(ColorAnimation newWindows)
     {
+        if (newWindows == currentWindows)
+            return;
         currentWindows.transform.SetZLocalPos(2f);
         newWindows.transform.SetZLocalPos(1f);
 

@@ -28,10 +28,12 @@ public class InteractiveFishSmall : InteractiveObject
     {
         base.Awake();
 
+        // Built here, as the skeleton's own Awake may not have run yet, so skeletonAnim.state exists.
+        skeletonAnim.Initialize(false);
         SpineAnimationUtils.PlaySoundEvents(skeletonAnim.state);
-        tempV3 = transformCach.localPosition;
-        // The range is captured once from the initial local position, so it doesn't drift
-        // afterwards.
+        tempV3 = transformCach.position;
+        // The range is captured once from the initial world position, the space the Rigidbody2D
+        // moves in, so it doesn't drift afterwards.
         moveRange = new Vector3Range(tempV3, tempV3 + parameters.movementOffset);
 
         //Initialization of tweener.
@@ -45,8 +47,6 @@ public class InteractiveFishSmall : InteractiveObject
         // The tweener lives outside this component and is driven by the shared updater.
         SafeInstanceMono_CreateIfNull<UpdatableHolder>.instance.AddToUpdate(moveTweener);
 
-        skeletonAnim.Initialize(false);
-        // Subscribed after Initialize so skeletonAnim.state exists.
         skeletonAnim.state.Complete += InteractiveComplete;
     }
 

@@ -14,8 +14,7 @@ public class JalbenorAnimationUtils
     public static void SetAnimationToEnd(SkeletonAnimation skeletonAnim, string animName, int track = 0)
     {
         skeletonAnim.state.SetAnimation(track, animName, false);
-        // Duration is read from track 0 regardless of the track argument.
-        skeletonAnim.state.Update(skeletonAnim.state.GetCurrent(0).animation.duration);
+        skeletonAnim.state.Update(skeletonAnim.state.GetCurrent(track).animation.duration);
     }
 
     public static void RegisterAnimationEvent(AnimationState state, string eventName, Action callBack, int callsCount = 1)

@@ -14,14 +14,15 @@ public class PauseResumeGame : MonoBehaviour, IGameStateToggle
     }
 
     /// <summary>
-    /// The paused flag changes only in ToggleObjects, which is never called here. As it stands, the
-    /// guard does not stop repeated pauses.
+    /// The toggle objects are hidden while paused; the paused flag set with them stops a repeated
+    /// pause.
     /// </summary>
     public void OnPauseGame()
     {
         if (paused)
             return;
 
+        ToggleObjects(false);
         ChaptersManager.ToggleCurrentChapterObject(false);
         TimersManager.TogglePauseState(true);
         UpdatableHolder.TogglePauseState(true);
@@ -32,6 +33,7 @@ public class PauseResumeGame : MonoBehaviour, IGameStateToggle
 
     public void OnResumeGame()
     {
+        ToggleObjects(true);
         ChaptersManager.ToggleCurrentChapterObject(true);
         TimersManager.TogglePauseState(false);
         UpdatableHolder.TogglePauseState(false);

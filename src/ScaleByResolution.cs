@@ -31,7 +31,7 @@ public class ScaleByResolution : MonoBehaviour
     {
         Vector3 newScale = new Vector3();
         newScale.y = _camera.orthographicSize * 2f * FACTOR;
-        newScale.x = newScale.y * _camera.aspect * FACTOR;
+        newScale.x = newScale.y * _camera.aspect;
 
         // A uniform scale uses the larger axis, so the view stays covered even if the art gets
         // cropped.

@@ -39,7 +39,7 @@ public class Scene17Controller_InShip : BaseScenario10_17Controller
         base.gameObject.SetActive(true);
         sun.state.SetAnimation(0, HERO_IN_SHIP_ANIM, true);
         SpineAnimationUtils.PlaySoundEvents(sun.state);
-        moon.state.SetAnimation(2, HERO_IN_SHIP_ANIM, true);
+        moon.state.SetAnimation(0, HERO_IN_SHIP_ANIM, true);
         treasure.state.SetAnimation(0, HERO_IN_SHIP_ANIM, true);
 
         //Anims//

@@ -251,6 +251,9 @@ public class Scene1KuthShipController : MonoBehaviour
 
     private void HideShipFire(Spine.AnimationState state, int trackIndex, int loop)
     {
+        // Only "menshe" on track 0 hides the fire; the nozzle animation has its own track.
+        if (trackIndex != 0)
+            return;
         shipFire.gameObj_Cached.SetActive(false);
         // Unsubscribes itself so the next fire animation is not hidden automatically.
         shipFire.state.Complete -= HideShipFire;

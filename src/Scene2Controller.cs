@@ -1150,6 +1150,7 @@ public class Scene2Controller : MonoBehaviour
             _bubbleRepairSkeleton.state.Complete += FadeOutBubbleRepairComplete;
 
             _currentPosIndex = START_POS_INDEX;
+            _prevPosIndex = START_POS_INDEX;
         }
         else
         {

@@ -816,7 +816,7 @@ public class Scene5Controller : SceneObjectBase, IContainStringValuesList {
 
     private void StartLookAroundPosition1() {
         arrowRightBubble.PlayHideAnimation();
-        arrowLeftBubble.PlayHideAnimation();
+        leftArrowWithTailBubble.PlayHideAnimation();
         eyeBubble.PlayHideAnimation();
 
         // The raven's look-up animation starts only after the eye bubble's fade-out has completed.

@@ -1055,9 +1055,8 @@ public class Scene6Controller : SceneObjectBase
 
     void OvalIdleEventForNotFoundRight(Spine.AnimationState state, int trackIndex, Spine.Event e)
     {
-        // Unlike the left side, this keys on the animation being "idle" rather than on an event
-        // name.
-        if (state.GetCurrent(trackIndex).Animation.Name.Equals("idle"))
+        // As on the left side, this keys on the "oval" event.
+        if (e.Data.name == "oval")
         {
                 _doNotFoundBubbleSkeleton.state.Event -= OvalIdleEventForNotFoundRight;
                 _ovalBubbleSkeleton.state.SetAnimation(0, "fade_out", false);
@@ -1133,7 +1132,7 @@ public class Scene6Controller : SceneObjectBase
         {
             ChangeState(SCENE_STATES.JALBENOR_PART_2);
         }
-        else
+        else if (!_part3Complete)
         {
             ChangeState(SCENE_STATES.JALBENOR_PART_3);
         }
@@ -1182,7 +1181,7 @@ public class Scene6Controller : SceneObjectBase
         {
             ChangeState(SCENE_STATES.JALBENOR_PART_5);
         }
-        else
+        else if (!_part6Complete)
         {
             ChangeState(SCENE_STATES.JALBENOR_PART_6);
         }
@@ -1787,9 +1786,7 @@ public class Scene6Controller : SceneObjectBase
     {
         if (state.GetCurrent(trackIndex).Animation.Name.Equals("scene6_sborka") && _sceneState == SCENE_STATES.JALBENOR_MAKE_TREASURE)
         {
-            // This removes the handler from the arrow skeleton, while it was added to the hand
-            // skeleton. The state check is what stops it from acting again.
-            _rightArrowSkeleton.state.Complete -= JalbenorMakeForFinalBubbleComplete;
+            _rightHandJalbenorSkeleton.state.Complete -= JalbenorMakeForFinalBubbleComplete;
             _jalbenorSkeleton.state.SetAnimation(0, "scene6_idea", false);
             rightHandJalbenorGameObject.GetComponent<MeshRenderer>().sortingOrder = 4;
             _rightHandJalbenorSkeleton.state.SetAnimation(0, "scene6_idea", false);
@@ -1842,6 +1839,7 @@ public class Scene6Controller : SceneObjectBase
         smallTreasureGameObject.SetActive(true);
         shipsGameObject.SetActive(true);
         moonSunGameObject.SetActive(true);
+        notFlyGameObject.SetActive(false);
         _ovalBubbleSkeleton.state.SetAnimation(0, "fade_in", false);
         _smallTreasureSkeleton.state.SetAnimation(0, "fade_in", false);
         _shipsSkeleton.state.SetAnimation(0, "fade_in", false);

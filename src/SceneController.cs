@@ -405,14 +405,13 @@ public class SceneController : MonoBehaviour
     /// <param name="worldScale">Mirrors for world scale if true.</param>
     public void SetLookDirectionForMainCharacter(bool right, Bone bone, bool worldScale = true, bool xAxisIsHorizontal = true)
     {
-        // The direction is 1 for right and -1 for left. With worldScale set, the current world
-        // mirroring is taken into account. For example, a bone already flipped to -1 that is asked
-        // to face right gets direction 1.
+        // The direction is 1 for right and -1 for left. With worldScale set, the mirroring of the
+        // bone's parents is taken into account. For example, a bone under a mirrored parent that
+        // is asked to face right gets direction -1.
         float direction = right ? 1 : -1;
-        float toWord = Mathf.Sign(bone.WorldScaleX);
 
-        if (worldScale && toWord != direction)
-            direction = toWord * -1;
+        if (worldScale && bone.Parent != null)
+            direction *= Mathf.Sign(bone.Parent.WorldScaleX);
 
         if (xAxisIsHorizontal)
         {

@@ -23,12 +23,13 @@ public class SetupBubblesByBone : MonoBehaviour
 
 	/// <summary>
 	/// Places the centre bubble at the bone's world position plus its offset; the side bubbles are
-	/// offset from the centre bubble.
+	/// offset from the centre bubble. The bone's position is in the skeleton's space, so it goes
+	/// through the skeleton's transform.
 	/// </summary>
 	public void Setup ()
 	{
 		Spine.Bone bone = targetSkeleton.skeleton.FindBone(boneName);
-		Vector3 offset = new Vector3(bone.worldX, bone.worldY, 0f);
+		Vector3 offset = targetSkeleton.transform.TransformPoint(new Vector3(bone.worldX, bone.worldY, 0f));
 		if (centralBubble != null) {
 			centralBubble.position = offset + centerOffset;
 		}

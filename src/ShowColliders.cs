@@ -35,10 +35,10 @@ public class ShowColliders : MonoBehaviour {
 			float yOffset = drawBoxCollider.offset.y;
 			// Corners are half the size either side of the centre, e.g. size 2 by 1 at offset 0
 			// spans x-1 to x+1 and y-0.5 to y+0.5.
-			Vector3 leftTop = new Vector3 (t.position.x - drawBoxCollider.size.x / 2 + xOffset, t.position.y + drawBoxCollider.size.y / 2 + yOffset, xOffset);
-			Vector3 leftBottom = new Vector3 (t.position.x - drawBoxCollider.size.x / 2 + xOffset, t.position.y - drawBoxCollider.size.y / 2 + yOffset, xOffset);
-			Vector3 rightBottom = new Vector3 (t.position.x + drawBoxCollider.size.x / 2 + xOffset, t.position.y - drawBoxCollider.size.y / 2 + yOffset, xOffset);
-			Vector3 rightTop = new Vector3 (t.position.x + drawBoxCollider.size.x / 2 + xOffset, t.position.y + drawBoxCollider.size.y / 2 + yOffset, xOffset);
+			Vector3 leftTop = new Vector3 (t.position.x - drawBoxCollider.size.x / 2 + xOffset, t.position.y + drawBoxCollider.size.y / 2 + yOffset, t.position.z);
+			Vector3 leftBottom = new Vector3 (t.position.x - drawBoxCollider.size.x / 2 + xOffset, t.position.y - drawBoxCollider.size.y / 2 + yOffset, t.position.z);
+			Vector3 rightBottom = new Vector3 (t.position.x + drawBoxCollider.size.x / 2 + xOffset, t.position.y - drawBoxCollider.size.y / 2 + yOffset, t.position.z);
+			Vector3 rightTop = new Vector3 (t.position.x + drawBoxCollider.size.x / 2 + xOffset, t.position.y + drawBoxCollider.size.y / 2 + yOffset, t.position.z);
 
 			Gizmos.color = Color.magenta;
 			Gizmos.DrawLine (leftTop, leftBottom);

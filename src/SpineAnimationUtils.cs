@@ -15,9 +15,8 @@ public static class SpineAnimationUtils
     public static void SetAnimationToEnd(this SkeletonAnimation skeletonAnim, string animName, int track = 0)
     {
         skeletonAnim.state.SetAnimation(track, animName, false);
-        // Advances by the animation's full duration so the pose jumps to its last frame; the
-        // duration is read from track 0 whatever track was set.
-        skeletonAnim.state.Update(skeletonAnim.state.GetCurrent(0).animation.duration);
+        // Advances by the animation's full duration so the pose jumps to its last frame.
+        skeletonAnim.state.Update(skeletonAnim.state.GetCurrent(track).animation.duration);
     }
 
     public static void PlayAnimationGivenNumberOfTimes(this AnimationState animState, string animationName, int numberOfTimes, int trackID = 0)

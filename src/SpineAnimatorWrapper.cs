@@ -22,14 +22,16 @@ public class SpineAnimatorWrapper : MonoBehaviour {
 	SetColliderBySpineBone colliderByBone;
 
 	/// <summary>
-	/// Components are cached before the object may be deactivated below.
+	/// Components are cached before the object may be deactivated below. An Awake that runs
+	/// because SetAnimation activates the object (it sets gameObj first) leaves it on.
 	/// </summary>
 	void Awake () {
 		colliderByBone = GetComponentInChildren<SetColliderBySpineBone>();
 		skeletonAnimation = GetComponentInChildren<SkeletonAnimation>();
+		bool activatedBySetAnimation = gameObj != null;
 		gameObj = gameObject;
 		transf = transform;
-		if(disableAtStart){
+		if(disableAtStart && !activatedBySetAnimation){
 			gameObj.SetActive(false);
 		}
 	}

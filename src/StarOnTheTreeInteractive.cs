@@ -41,6 +41,7 @@ public class StarOnTheTreeInteractive : MonoBehaviour, IInteractiveObject
     {
         scaleTweener = new Tweener();
         scaleTweener.AddOnUpdateListener(SetStarScale);
+        scaleTweener.AddOnCompleteListener(ActivateInteractive);
 
         // Starts static so the star hangs in place until tapped.
         _rigidBody.bodyType = RigidbodyType2D.Static;
@@ -113,8 +114,6 @@ public class StarOnTheTreeInteractive : MonoBehaviour, IInteractiveObject
         starTransform.localPosition = startPosition;
 
         scaleTweener.TweenValue(paramsObject.scaleParams, paramsObject.scaleTime, true, Tweener.EAnimationType.ONCE);
-        // The listener is added after each tween start, so it is added again on every return.
-        scaleTweener.AddOnCompleteListener(ActivateInteractive);
     }
 
     private void ActivateInteractive()

@@ -19,12 +19,15 @@ public class ToggleSpineSlots : DisableSpineSlotsOnStart
 		if (skeletonAnimation.skeleton == null) {
 			skeletonAnimation.Initialize (false);
 		}
-		// The lists are rebuilt on each call, so only the latest hide can be restored.
-		disabledSpineSlots = new List<Slot>();
-		attachments = new List<Attachment> ();
+		// The lists keep every hidden slot until EnableSlots restores them, so a second hide in a
+		// row loses none of the first.
+		if (disabledSpineSlots == null) {
+			disabledSpineSlots = new List<Slot>();
+			attachments = new List<Attachment> ();
+		}
 		foreach (var item in disabledSlots) {
 			foreach (var slot in skeletonAnimation.skeleton.slots) {
-				if (slot.Attachment != null && slot.Attachment.Name == item) {
+				if (slot.Attachment != null && slot.Data.Name == item) {
 					disabledSpineSlots.Add (slot);
 					attachments.Add (slot.attachment);
 					slot.Attachment = null;
@@ -50,5 +53,7 @@ public class ToggleSpineSlots : DisableSpineSlotsOnStart
 		for (i = 0; i < count; i ++) {
 			disabledSpineSlots [i].Attachment = attachments [i];
 		}
+		disabledSpineSlots.Clear ();
+		attachments.Clear ();
 	}
 }

@@ -74,7 +74,7 @@ public static class Utility{
 	/// from the generic arguments, not the runtime objects. Reference values are shared, not
 	/// cloned.
 	/// </summary>
-	public static void CopyAllFields<FROM, TO>(FROM source, TO target, BindingFlags bindingFlags = BindingFlags.Public, bool checkProperties = true){
+	public static void CopyAllFields<FROM, TO>(FROM source, TO target, BindingFlags bindingFlags = BindingFlags.Public | BindingFlags.Instance, bool checkProperties = true){
 		Type sourceType = typeof (FROM);
 		Type targetType = typeof (TO);
 
@@ -102,7 +102,7 @@ public static class Utility{
 	/// Reverse direction: every public instance field of FROM is written to the TO field or, if
 	/// there is none, to the TO property of the same name.
 	/// </summary>
-	public static void CopyAllFieldsBack<FROM, TO>(FROM source, TO target, BindingFlags bindingFlags = BindingFlags.Public, bool checkProperties = true){
+	public static void CopyAllFieldsBack<FROM, TO>(FROM source, TO target, BindingFlags bindingFlags = BindingFlags.Public | BindingFlags.Instance, bool checkProperties = true){
 		Type sourceType = typeof (FROM);
 		Type targetType = typeof (TO);
 

@@ -575,7 +575,8 @@ public class SkeletonPartsTests
         Assert.Equal("crown", Worn(anim, "hat"));
 
         var toggle = man.AddComponent<ToggleSpineSlots>();
-        toggle.disabledSlots = new[] { "crown", "open" };
+        toggle.disabledSlots = new[] { "hat", "eye" };
+        toggle.ToggleSlots(false);
         toggle.ToggleSlots(false);
         Assert.Null(Worn(anim, "hat"));
         Assert.Null(Worn(anim, "eye"));
@@ -602,7 +603,7 @@ public class SkeletonPartsTests
         go = Inspector.Asleep("man2");
         anim = Man(go);
         go.AddComponent<LeaveOnlySelectedSlots>().slotsToLeave = new[] { "hat" };
-        go.AddComponent<DisableSpineSlotsOnStart>().disabledSlots = new[] { "cap" };
+        go.AddComponent<DisableSpineSlotsOnStart>().disabledSlots = new[] { "hat" };
         go.SetActive(true);
         Assert.Null(Worn(anim, "hat"));
         Assert.Null(Worn(anim, "eye"));

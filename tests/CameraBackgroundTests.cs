@@ -110,11 +110,11 @@ public class CameraBackgroundTests
         back.SetActive(false);
         back.AddComponent<ScaleByResolution>()._camera = camera;
         back.SetActive(true);
-        Assert.Equal(10f * 1.01f * (16f / 9f) * 1.01f, back.transform.localScale.x, 3);
+        Assert.Equal(10f * 1.01f * (16f / 9f), back.transform.localScale.x, 3);
         Screen.width = 2160;
         scaler.SetCorrectOrthoSize();
         Assert.Equal(5f / 1.125f, camera.orthographicSize, 3);
-        Assert.Equal(5f / 1.125f * 2f * 1.01f * 2f * 1.01f, back.transform.localScale.y, 3);
+        Assert.Equal(5f / 1.125f * 2f * 1.01f * 2f, back.transform.localScale.y, 3);
     }
 
     static Transform Layer(Transform parent, string name, params float[] xs)

@@ -277,8 +277,8 @@ public class MuteAndPauseTests
         sm.PlaySoundLoopedByClipName("rocket");
         game.OnPauseGame();
         sm.PlaySoundLoopedByClipPath("Menu/loop");      // a sound started while the menu is up
-        game.OnPauseGame();                            // the pause menu opened again
-        Assert.Empty(Sound.Playing());
+        game.OnPauseGame();                            // the pause menu opened again: already paused
+        Assert.Equal(new[] { "Sounds/Menu/loop" }, Sound.Playing());
 
         game.OnResumeGame();
         Assert.Equal(new[] { "Sounds/Menu/loop", "Sounds/rocket" }, Sound.Playing());

@@ -841,10 +841,8 @@ namespace ScenarioBuilder_Namespace
             skeleton.state.SetAnimation(trackID, animations[0], false);
             for (int i = 1; i < animations.Length; i++)
             {
-                // The right-hand check is never true (i - 1 is below the length), so only
-                // lastLooped counts. When set, it loops every queued animation after the first
-                // one, not just the last.
-                if (lastLooped || animations.Length == i - 1)
+                // With lastLooped, only the last animation loops.
+                if (lastLooped && i == animations.Length - 1)
                 {
                     skeleton.state.AddAnimation(trackID, animations[i], true, 0f);
                 }

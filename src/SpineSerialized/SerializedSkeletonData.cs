@@ -43,7 +43,16 @@ namespace SpineSerialized
 		{
 			if (cachedSkeletonData == null) // Nicht gecacht...
 			{
-				CreateSpineSkeletonData (attachmentLoader);
+				try
+				{
+					CreateSpineSkeletonData (attachmentLoader);
+				}
+				catch
+				{
+					// A build that failed halfway is not kept.
+					cachedSkeletonData = null;
+					throw;
+				}
 			}
 			
 			return cachedSkeletonData;
@@ -241,9 +250,9 @@ namespace SpineSerialized
 		{
 			this.value = source[currentIndex];
 			
-			// Exact float equality is used, so NaN never matches itself and a NaN ends its run
-			// after the first step.
-			while (source[currentIndex] == value)
+			// Equals is exact, and unlike == it takes NaN as equal to NaN, so a run of NaN advances
+			// too.
+			while (source[currentIndex].Equals(value))
 			{
 				currentIndex ++;
 				// lenght is a short, so a run longer than 32767 equal values overflows.
