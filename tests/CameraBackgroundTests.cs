@@ -60,9 +60,22 @@ public class CameraBackgroundTests
         Play.Seconds(1f);
         Assert.Equal(1, ended);
 
+        // Replayed midway, the move restarts and takes its full second again. The end listeners
+        // see the last frame, and what they set stays.
+        Vector3 seen = default;
+        float seenSize = 0f;
         CameraAnimation.instance.PlayCameraAnimationByAnimationName("to_tree", true);
-        Play.Seconds(1.1f);
-        Near(new Vector3(0, lift, -10), camera.transform.position);
+        Play.Seconds(0.5f);
+        CameraAnimation.instance.PlayCameraAnimationByAnimationName("to_tree", true, () => { ended++; seen = camera.transform.position; camera.transform.position = new Vector3(0, 0, -10); });
+        CameraAnimation.instance.PlayAnimation("zoom", true, () => { seenSize = camera.orthographicSize; camera.orthographicSize = 1f; });
+        Play.Seconds(0.9f);
+        Assert.Equal(1, ended);
+        Play.Seconds(0.2f);
+        Assert.Equal(2, ended);
+        Near(new Vector3(0, lift, -10), seen);
+        Near(new Vector3(0, 0, -10), camera.transform.position);
+        Assert.Equal(expectedSize, seenSize, 3);
+        Assert.Equal(1f, camera.orthographicSize);
         Assert.Equal(0f, CameraAnimation.instance.PlayAnimation("unknown"));
     }
 
@@ -76,7 +89,9 @@ public class CameraBackgroundTests
         CameraAnimation rig = Rig(camera,
             new Data { dataField = sun, animationName = "k_ribe", moveTo = new Vector3(0, 3, -10), time = 0f },
             new Data { dataField = moon, animationName = "k_ribe", moveTo = new Vector3(6, 0, -10), time = 1f, getStartDataFromCamera = true },
-            new Data { dataField = moon, animationName = "k_ribe", animationType = ECameraAnimationType.ORTHO_SIZE, startSize = 5f, endSize = 2f, time = 1f });
+            new Data { dataField = moon, animationName = "k_ribe", animationType = ECameraAnimationType.ORTHO_SIZE, startSize = 5f, endSize = 2f, time = 1f },
+            new Data { dataField = sun, animationName = "cut", moveFrom = new Vector3(1, 1, -10), time = 0f },
+            new Data { dataField = sun, animationName = "cut", animationType = ECameraAnimationType.ORTHO_SIZE, startSize = 4f, time = 0f });
         int ended = 0;
         rig.PlayCameraAnimationBySpineAnimationName(sun, "k_ribe", false, () => ended++);
         Assert.Equal(new Vector3(0, 3, -10), camera.transform.position);
@@ -88,6 +103,10 @@ public class CameraBackgroundTests
         Assert.Equal(3.5f, camera.orthographicSize, 2);
         Play.Seconds(0.6f);
         Assert.Equal(2, ended);
+        // Reversed, a zero-time move and zoom jump to their start.
+        rig.PlayAllCameraAnimationBySpineAnimationName(sun, "cut", true);
+        Assert.Equal(new Vector3(1, 1, -10), camera.transform.position);
+        Assert.Equal(4f, camera.orthographicSize);
 
         var unit = new GameObject("unit").AddComponent<CameraAnimationLogicUnit>();
         unit.logicDelay = 0.5f;
@@ -158,6 +177,12 @@ public class CameraBackgroundTests
         return background;
     }
 
+    static BackgroundController.BackgroundObjectsController Controller(BackgroundController background, string name)
+    {
+        return (BackgroundController.BackgroundObjectsController)typeof(BackgroundController)
+            .GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(background);
+    }
+
     [Fact]
     public void Background_MovesItsLayersAtTheSpeedCoefficient_RespawnsAtTheEntryEdge_ShowsOneOfTwo()
     {
@@ -169,8 +194,7 @@ public class CameraBackgroundTests
         rig.AddComponent<Camera>();
         var instances = rig.AddComponent<BackgroundInstances>();
         BackgroundController main = Background(camera, "main"), rotatable = Background(camera, "rotatable");
-        var stars = (BackgroundController.BackgroundObjectsController)typeof(BackgroundController)
-            .GetField("stars", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(main);
+        var stars = Controller(main, "stars");
         stars.layers[0].scaleRange = new FloatRange(0.5f, 0.5f);
         stars.useSpeedBySize = stars.useAlphaBySize = true;
         stars.speedBySizeCurve = stars.alphaBySizeCurve = AnimationCurve.Linear(0, 0, 1, 1);
@@ -218,7 +242,14 @@ public class CameraBackgroundTests
         Camera camera = Play.MainCamera();
         EngineHost.SetResource("Background/StarLine/line", new Sprite());
         BackgroundController background = Background(camera, "rotatable");
+        BackgroundController.BackgroundObjectsController stars = Controller(background, "stars"), lines = Controller(background, "spaceLines");
+        stars.halfSpawnZone = lines.spawnZoneDepth = 0f;
         background.Init();
+        // A zero spawn zone is fitted to the camera: half its visible height, its full width.
+        Assert.Equal(5f, stars.halfSpawnZone, 3);
+        Assert.Equal(10f * 16f / 9f, lines.spawnZoneDepth, 3);
+        foreach (Transform star in background.transform.Find("Stars"))
+            Assert.InRange(star.localPosition.y, -5f, 5f);
         IRotatableBackground rotatable = background;
         rotatable.FlipDirection(true);
         Assert.Equal(0f, background.transform.eulerAngles.z);
