@@ -82,6 +82,31 @@ public class SpineAnimationUtilsTests
         Play.Seconds(2.1f);
         Assert.Equal(1, bDone);
     }
+
+    [Fact]
+    public void AnimationSetToEndStandsAtItsLastFrameOnTheAskedTrack()
+    {
+        EngineHost.Reset();
+        var data = Play.Data(2f, "launch");
+        data.animations.Add(new Spine.Animation("wave", new ExposedList<Timeline>(), 0.5f));
+        var anim = Play.Skeleton(new GameObject("rocket"), data);
+        void AtEnd()
+        {
+            TrackEntry entry = anim.state.GetCurrent(1);
+            Assert.Equal("launch", entry.animation.name);
+            Assert.Equal(entry.EndTime, entry.Time);
+        }
+
+        // Track 0 empty, then busy with an animation of another length.
+        for (int i = 0; i < 2; i++)
+        {
+            anim.SetAnimationToEnd("launch", 1);
+            AtEnd();
+            JalbenorAnimationUtils.SetAnimationToEnd(anim, "launch", 1);
+            AtEnd();
+            anim.state.SetAnimation(0, "wave", true);
+        }
+    }
 }
 
 [Collection("Engine")]
@@ -210,6 +235,18 @@ public class TapTargetTests
         Play.Seconds(1.1f);
         sequence.OnInteraction();
         Assert.Equal("on", Inspector.Current(anim));
+
+        // A single animation started at once plays again on the next tap.
+        go = Inspector.Asleep("bell");
+        anim = Play.Skeleton(go, Play.Data(1f, "ring"));
+        var single = go.AddComponent<AnimationsSequencyInteractive>();
+        single.targetSkeleton = anim;
+        single.animationsList = new[] { "ring" };
+        single.startFirst = true;
+        go.SetActive(true);
+        Play.Seconds(1.1f);
+        single.OnInteraction();
+        Assert.Equal("ring", Inspector.Current(anim));
     }
 
     [Fact]
@@ -243,6 +280,24 @@ public class TapTargetTests
         Assert.Equal(1f, go.transform.localScale.x);
         Play.Seconds(1.5f);
         Assert.Equal(-1f, go.transform.localScale.x);
+
+        // Under a parent away from the origin the fish swims from its placed spot.
+        var pond = new GameObject("pond");
+        pond.transform.position = new Vector3(10, 5, 0);
+        var other = TapTarget("fish2", Vector3.zero);
+        other.transform.SetParent(pond.transform);
+        other.transform.localPosition = new Vector3(1, 0, 0);
+        Play.Skeleton(other, Play.Data(1f, "bite"));
+        var otherFish = other.AddComponent<InteractiveFishSmall>();
+        otherFish.parameters = fish.parameters;
+        var otherBody = other.AddComponent<Rigidbody2D>();
+        otherBody.bodyType = RigidbodyType2D.Kinematic;
+        Play.Set(otherFish, "rigidBody", otherBody);
+        Play.Set(otherFish, "transformCach", other.transform);
+        other.SetActive(true);
+        Play.Seconds(0.5f);
+        Assert.InRange(other.transform.position.x, 11.8f, 12.2f);
+        Assert.Equal(5f, other.transform.position.y, 3);
     }
 
     [Fact]
@@ -640,6 +695,11 @@ public class SkeletonPartsTests
         var light = go.AddComponent<SetLightForHiddenTexture>();
         light.lightTransform = collider.transform;
         light.lightedObjectRenderer = go.AddComponent<MeshRenderer>();
+        var bubbles = go.AddComponent<SetupBubblesByBone>();
+        bubbles.targetSkeleton = anim;
+        bubbles.boneName = "hand";
+        bubbles.centralBubble = new GameObject("bubble").transform;
+        bubbles.centerOffset = Vector3.up;
         go.SetActive(true);
 
         Bone hand = anim.skeleton.FindBone("hand");
@@ -652,6 +712,8 @@ public class SkeletonPartsTests
         Assert.Equal(new Vector3(2, 2, 7), glove.localPosition);
         Assert.Equal(new Vector3(0, 3, 0), ring.localPosition);
         Assert.Equal(new Vector3(5, 2, 0), (Vector3)light.lightedObjectRenderer.sharedMaterial.GetVector("_LightPos"));
+        bubbles.Setup();
+        Assert.Equal(new Vector3(5, 3, 0), bubbles.centralBubble.position);
     }
 
     [Fact]
