@@ -218,6 +218,7 @@ public class ScenarioBuilderTests
         Play.MainCamera();
         var go = new GameObject("Scenario");
         var hero = Play.Skeleton(Child("Hero", go.transform), Play.Data(1f, "walk", "jump", "land hit@0.5"));
+        var flag = Play.Skeleton(Child("Flag", go.transform), Play.Data(1f, "rise", "wave", "rest"));
         var button = Fill(Child("Button", go.transform).AddComponent<ClickableObject>());
         var door = Fill(Child("Door", go.transform).AddComponent<ClickableObject>());
         var logic = Child("Logic", go.transform).AddComponent<CameraAnimationLogicUnit>();
@@ -226,6 +227,7 @@ public class ScenarioBuilderTests
         var listen = new ListenerToEventUnit { name = "listen", addListener = true, targetObject = door, eventListener = new UnityEvent() };
         listen.eventListener.AddListener(Log("door"));
         var builder = Builder(go,
+            new AnimationsQueueUnit { name = "flag", skeleton = flag, animations = new[] { "rise", "wave", "rest" }, lastLooped = true },
             Anim("walk", hero, "walk"),
             new AnimationsQueueUnit { name = "queue", skeleton = hero, animations = new[] { "jump", "land" } },
             new AnimationEventUnit { name = "hit", skeleton = hero, eventName = "hit" },
@@ -245,6 +247,8 @@ public class ScenarioBuilderTests
         builder.RunScenario(() => complete = true);
 
         Assert.Equal("walk", hero.state.GetCurrent(0).animation.name);
+        var rise = flag.state.GetCurrent(0);  // only the last queued animation loops
+        Assert.Equal(new[] { false, false, true }, new[] { rise.loop, rise.next.loop, rise.next.next.loop });
         Play.Seconds(1.1f);  // walk ends: jump and land are queued
         Assert.Empty(log);
         Play.Seconds(2f);  // jump, then land with its event and its end

@@ -292,4 +292,17 @@ public class ValueHelpersTests
         Assert.Equal(1f, back.x, 4);
         Assert.Equal(0f, back.y, 4);
     }
+
+    [Fact]
+    public void CopyAllFieldsCopiesPublicInstanceFieldsBothWays()
+    {
+        var source = new Spine.EventData("step") { Int = 3, Float = 0.5f, String = "s" };
+        var copy = new SpineSerialized.EventData();
+        Utility.CopyAllFields(source, copy);
+        Assert.Equal(new object[] { "step", 3, 0.5f, "s" }, new object[] { copy.name, copy.Int, copy.Float, copy.String });
+
+        var back = new Spine.EventData("blank");
+        Utility.CopyAllFieldsBack(copy, back);
+        Assert.Equal(new object[] { "step", 3, 0.5f, "s" }, new object[] { back.name, back.Int, back.Float, back.String });
+    }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Spine;
 using UnityEngine;
 using Xunit;
@@ -183,5 +184,15 @@ public class SpineSerializedTests
         Spine.Animation back = walk;
         Assert.Equal(Curve, ((RotateTimeline)back.timelines.Items[0]).curves);
         Assert.Empty(((TranslateTimeline)back.timelines.Items[1]).curves);
+
+        // NaN values make runs like any other value.
+        float[] nan = { 1, float.NaN, float.NaN, 0 };
+        var fall = new ExposedList<Timeline>();
+        fall.Add(new RotateTimeline { frames = new float[] { 0, 0 }, curves = nan });
+        S.Animation copy = null;
+        Assert.True(Task.Run(() => copy = S.Animation.Create(new S.Animation(), new Spine.Animation("fall", fall, 1f))).Wait(2000));
+        Assert.Equal(new short[] { 1, 2, 1 }, copy.rotateTimeLines[0].curvesValues.Select(r => r.lenght));
+        back = copy;
+        Assert.Equal(nan, ((RotateTimeline)back.timelines.Items[0]).curves);
     }
 }

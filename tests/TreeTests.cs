@@ -164,6 +164,10 @@ public class TreeTests
         tree.HideActiveBubbles();
         tree.Activate17Scene();
         var ship = Loaded<Scene17Controller_InShip>(tree, 2);
+        // The moon rests on the bottom track, below its story reaction on track 1.
+        Assert.Equal("geroi_v_ribe", ship.moon.state.GetCurrent(0)?.animation.name);
+        Assert.True(ship.moon.state.GetCurrent(0).loop);
+        Assert.Null(ship.moon.state.GetCurrent(2));
         Choose(ship.arrowDownWithTail);
         Play.Seconds(2);
 
@@ -235,6 +239,13 @@ public class TreeTests
         Play.Frames(1);
         Assert.True(tree.headBoneOfMainCharacter.WorldScaleX < 0);
         Assert.Equal(1, bone.scaleXOverride);
+
+        // Under a mirrored parent, facing right still gives the bone a positive world scale.
+        bone.Parent.scaleX = -bone.Parent.scaleX;
+        tree.manInRocket.skeleton.UpdateWorldTransform();
+        tree.SetLookDirectionForMainCharacter(true, bone);
+        tree.manInRocket.skeleton.UpdateWorldTransform();
+        Assert.True(bone.WorldScaleX > 0);
     }
 
     [Fact]
