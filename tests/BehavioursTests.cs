@@ -254,19 +254,25 @@ public class TapTargetTests
     {
         EngineHost.Reset();
         Controller();
+        var parameters = ScriptableObject.CreateInstance<SmallFishInteractiveParamsScriptableObject>();
+        parameters.movementTime = new FloatRange(2f, 2f);
+        parameters.movementCurveParams = new FadeParamsBase(AnimationCurve.Linear(0, 0, 1, 1));
+        parameters.movementOffset = new Vector3(4, 0, 0);
+        InteractiveFishSmall Fish(GameObject fishObject)
+        {
+            Play.Skeleton(fishObject, Play.Data(1f, "bite"));
+            var body = fishObject.AddComponent<Rigidbody2D>();
+            body.bodyType = RigidbodyType2D.Kinematic;
+            var fish = fishObject.AddComponent<InteractiveFishSmall>();
+            fish.animationOnInteraction = "bite";
+            fish.parameters = parameters;
+            Play.Set(fish, "rigidBody", body);
+            Play.Set(fish, "transformCach", fishObject.transform);
+            fishObject.SetActive(true);
+            return fish;
+        }
         var go = TapTarget("fish", Vector3.zero);
-        var anim = Play.Skeleton(go, Play.Data(1f, "bite"));
-        var body = go.AddComponent<Rigidbody2D>();
-        body.bodyType = RigidbodyType2D.Kinematic;
-        var fish = go.AddComponent<InteractiveFishSmall>();
-        fish.animationOnInteraction = "bite";
-        fish.parameters = ScriptableObject.CreateInstance<SmallFishInteractiveParamsScriptableObject>();
-        fish.parameters.movementTime = new FloatRange(2f, 2f);
-        fish.parameters.movementCurveParams = new FadeParamsBase(AnimationCurve.Linear(0, 0, 1, 1));
-        fish.parameters.movementOffset = new Vector3(4, 0, 0);
-        Play.Set(fish, "rigidBody", body);
-        Play.Set(fish, "transformCach", go.transform);
-        go.SetActive(true);
+        var anim = Fish(go).skeletonAnim;
 
         Play.Seconds(0.5f);
         float x = go.transform.position.x;
@@ -287,14 +293,7 @@ public class TapTargetTests
         var other = TapTarget("fish2", Vector3.zero);
         other.transform.SetParent(pond.transform);
         other.transform.localPosition = new Vector3(1, 0, 0);
-        Play.Skeleton(other, Play.Data(1f, "bite"));
-        var otherFish = other.AddComponent<InteractiveFishSmall>();
-        otherFish.parameters = fish.parameters;
-        var otherBody = other.AddComponent<Rigidbody2D>();
-        otherBody.bodyType = RigidbodyType2D.Kinematic;
-        Play.Set(otherFish, "rigidBody", otherBody);
-        Play.Set(otherFish, "transformCach", other.transform);
-        other.SetActive(true);
+        Fish(other);
         Play.Seconds(0.5f);
         Assert.InRange(other.transform.position.x, 11.8f, 12.2f);
         Assert.Equal(5f, other.transform.position.y, 3);
