@@ -72,7 +72,7 @@ public class ChaptersManager : MonoBehaviour {
 			if(loadNext){
 				// This flag blocks any other load until the coroutine clears it.
 				instance.chapterLoading = true;
-				SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(StartLoadChapter);
+				SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(StartLoadChapter);
 			}
 		}
 	}
@@ -84,14 +84,14 @@ public class ChaptersManager : MonoBehaviour {
 			chapterFolderToLoad = currentChapter;
 		
 		instance.StartCoroutine(instance.LoadChapterCoroutine( string.Format(CHAPTERS_FOLDER_FORMAT, chapterFolderToLoad), delegate {
-			SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(null, false, true);
+			SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(null, false, true);
 		}));		
 	}
 
 	public static void ReloadCurrentChapter(){
 		if(instance.chapterLoading == false){
 			instance.chapterLoading = true;
-			SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(StartLoadChapter);
+			SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(StartLoadChapter);
 		}
 	}
 
@@ -99,9 +99,9 @@ public class ChaptersManager : MonoBehaviour {
 		if(instance.chapterLoading == false){
 			instance.chapterLoading = true;
 
-			SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(delegate {
+			SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(delegate {
 				instance.StartCoroutine(instance.LoadChapterCoroutine(string.Format(SUBCHAPTERS_FOLDER_FORMAT, currentChapter, subChupterNumber), delegate {
-					SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(null, false, true);
+					SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(null, false, true);
 				}));
 			});
 		}
@@ -116,7 +116,7 @@ public class ChaptersManager : MonoBehaviour {
 
 			currentChapter = chapterNumber;
 			instance.chapterLoading = true;
-			SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(StartLoadChapter);
+			SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(StartLoadChapter);
 		}
 	}
 
@@ -166,7 +166,7 @@ public class ChaptersManager : MonoBehaviour {
 		}
 
 		MainMenuController.instance.ShowBuyFullVersionDialog();
-		SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(null, false, true);
+		SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(null, false, true);
 	}
 
 	private IEnumerator LoadChapterCoroutine( string chapterFilePath, Action onChapterLoaded) {

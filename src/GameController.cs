@@ -52,7 +52,7 @@ public class GameController : MonoBehaviour {
 		scene4.DisableObject();
 
 		if(startFirstSceneAfterLoadAutomatically){
-			SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(null, false, false);
+			SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(null, false, false);
 			Start1Scene();
 		}else{
 			startFirstSceneAfterLoadAutomatically = true;
@@ -76,10 +76,10 @@ public class GameController : MonoBehaviour {
 	}
 
 	public void Scene2Complete(){
-		SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(delegate {
+		SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(delegate {
 			scene2.SetActive(false);
 			scene3.ActivateObject();
-			SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(null, false);
+			SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(null, false);
 		}, true);
 	}
 
@@ -108,10 +108,10 @@ public class GameController : MonoBehaviour {
 
 		SoundManager.instance.MixNewBackgroundMusicFromCurVolLvl(backgroundMusicAfterShipCrash, musicfadeInCurve, changeMusicTime);
 
-		SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(delegate {
+		SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(delegate {
 			scene4.DisableObject();
 			scene3.ActivateObject();
-			SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(null, false);
+			SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(null, false);
 		}, true);
 	}
 

@@ -83,11 +83,11 @@ public class GameController5_9 : MonoBehaviour
     {
         // The scene swap runs in the callback, which is invoked while the screen is black, and the
         // nested Animate call then fades back in.
-        SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(delegate()
+        SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(delegate()
         {
             GotoScene6();
 
-            SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(null, false, false);
+            SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(null, false, false);
         }, true, false);
     }
 
@@ -105,7 +105,7 @@ public class GameController5_9 : MonoBehaviour
 
     public void GotoScene5From6()
     {
-        SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(delegate()
+        SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(delegate()
         {
             // Playing the tween in reverse sweeps the filter back, and only when it completes is
             // the fish mixer group cleared from the music, so the sound does not jump.
@@ -116,7 +116,7 @@ public class GameController5_9 : MonoBehaviour
             this.scene6GameObject.DisableObject();
             this.scene5GameObject.ActivateObject();
 
-            SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(null, false, false);
+            SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(null, false, false);
         }, true, false);
 
         // This is set right away, before the fade finishes, so a query during the fade already
@@ -135,14 +135,14 @@ public class GameController5_9 : MonoBehaviour
 
         // The fade-out length matches the blackout time, so the music is silent once the screen is
         // black; the new clip then fades in over the same time.
-        SoundManager.instance.FadeBackgroundMusicVolume(AnimationCurve.Linear(0f, 1f, 1f, 0f), SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.getAnimationTime);
-        SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(delegate()
+        SoundManager.instance.FadeBackgroundMusicVolume(AnimationCurve.Linear(0f, 1f, 1f, 0f), SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.getAnimationTime);
+        SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(delegate()
         {
-            SoundManager.instance.SetNewBackgroundMusic(sunAndMoonFightInFishClip, AnimationCurve.Linear(0f, 0f, 1f, 1f), SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.getAnimationTime);
+            SoundManager.instance.SetNewBackgroundMusic(sunAndMoonFightInFishClip, AnimationCurve.Linear(0f, 0f, 1f, 1f), SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.getAnimationTime);
             this.scene5GameObject.DisableObject();
             this.scene7_5GameObject.SetActive(true);
 
-            SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(null, false, false);
+            SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(null, false, false);
         }, true, false);
     }
 
@@ -169,16 +169,16 @@ public class GameController5_9 : MonoBehaviour
 
     public void Scene7_5Complete()
     {
-        SoundManager.instance.FadeBackgroundMusicVolume(AnimationCurve.Linear(0f, 1f, 1f, 0f), SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.getAnimationTime);
-        SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(delegate()
+        SoundManager.instance.FadeBackgroundMusicVolume(AnimationCurve.Linear(0f, 1f, 1f, 0f), SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.getAnimationTime);
+        SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(delegate()
         {
             // Scene 8 reuses scene5GameObject; this flag is what tells the two apart in
             // IsThis8Scene().
             _thisIs8Scene = true;
             this.scene7_5GameObject.SetActive(false);
             this.scene5GameObject.ActivateObject();
-            SoundManager.instance.SetNewBackgroundMusic(backgroundClip_JalbenorStealingTheShips, AnimationCurve.Linear(0f, 0f, 1f, 1f), SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.getAnimationTime);
-            SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(null, false, false);
+            SoundManager.instance.SetNewBackgroundMusic(backgroundClip_JalbenorStealingTheShips, AnimationCurve.Linear(0f, 0f, 1f, 1f), SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.getAnimationTime);
+            SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(null, false, false);
         }, true, false);
     }
 

@@ -328,7 +328,7 @@ public class MainMenuController : MonoBehaviour
             {
                 Destroy(fullVersionDialogMainObject);
             });
-            SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(() =>
+            SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(() =>
             {
                 ChangeState(MAIN_MENU_STATE.START_GAME);
                 playmodeSettingsBtn.SetActive(true);
@@ -336,7 +336,7 @@ public class MainMenuController : MonoBehaviour
                 // once loading ends and hides the black overlay.
                 ChaptersManager.LoadChapter(6, () =>
                 {
-                    SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(null, false, true);
+                    SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(null, false, true);
                 });
             }, true);
         }
@@ -1036,7 +1036,7 @@ public class MainMenuController : MonoBehaviour
             // The state moves to START_GAME right away, so touches are already sent to the in-game
             // handler while the blackout plays.
             ChangeState(MAIN_MENU_STATE.START_GAME);
-            SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(() =>
+            SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(() =>
             {
                 leftArrowBtnObject.SetActive(false);
                 rightArrowBtnObject.SetActive(false);
@@ -1048,7 +1048,7 @@ public class MainMenuController : MonoBehaviour
                 // The callback clears the blackout once the chosen chapter has loaded.
                 ChaptersManager.LoadChapter(_chaptersCrntIconIndex + 1, () =>
                 {
-                    SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(null, false, true);
+                    SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(null, false, true);
                 });
             }, true);
         }

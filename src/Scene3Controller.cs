@@ -209,7 +209,7 @@ public class Scene3Controller : SceneObjectBase
 			ShowLabirinth();
 		}
 
-		SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate();
+		SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate();
 	}
 
 	private Vector3 cameraPosition = new Vector3( -0.7862135f, -3.240423f, -1 );
@@ -596,7 +596,7 @@ public class Scene3Controller : SceneObjectBase
 	{
 		fishAndDuckSkeleton.state.ClearTracks();
 		_lakeComplete = true;
-		SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(AnimateDarknessComplete, true);
+		SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(AnimateDarknessComplete, true);
 	}
 
 	//tent	
@@ -702,7 +702,7 @@ public class Scene3Controller : SceneObjectBase
 	void TentJalbenorWakeUp()
 	{
 		_tentComplete = true;
-		SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(AnimateDarknessComplete, true);
+		SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(AnimateDarknessComplete, true);
 	}
 
 	// forest
@@ -732,7 +732,7 @@ public class Scene3Controller : SceneObjectBase
 		SpineAnimationUtils.SetCallbackAfterAnimationComplete(jalbenorInForestSkeleton.state, "forest", () => 
 		{
 			_forestComplete = true;
-			SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate( AnimateDarknessComplete, true );
+			SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate( AnimateDarknessComplete, true );
 		});
 
 		ravensScareJalbenorTimer.Start();
@@ -768,7 +768,7 @@ public class Scene3Controller : SceneObjectBase
 		SpineAnimationUtils.PlayAnimationWithOnCompleteCallback(jalbenorInForestSkeleton.state, jalbenorInForestHideAnimation, () => 
 		{
 			_forestComplete = true;
-			SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(AnimateDarknessComplete, true);
+			SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(AnimateDarknessComplete, true);
 		} );
 	}
 
@@ -801,7 +801,7 @@ public class Scene3Controller : SceneObjectBase
 			SetWasInForest();
 			StopJalbenorMovement(true);
 			_inForestNow = true;
-			SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate( AnimateDarknessComplete, true );
+			SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate( AnimateDarknessComplete, true );
 			return;
 		}
 
@@ -810,7 +810,7 @@ public class Scene3Controller : SceneObjectBase
 			Debug.Log ("3. Move to Tent");
 			StopJalbenorMovement(true);
 			_inTentNow = true;
-			SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate( AnimateDarknessComplete, true );
+			SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate( AnimateDarknessComplete, true );
 			return;
 		}
 
@@ -820,7 +820,7 @@ public class Scene3Controller : SceneObjectBase
 			StopJalbenorMovement(true);
 			SetWasInLake();
 			_inLakeNow = true;
-			SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate( AnimateDarknessComplete, true );
+			SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate( AnimateDarknessComplete, true );
 			return;
 		}
 

@@ -45,12 +45,12 @@ public class Scene8_5Controller : MonoBehaviour {
 
 		// The scene swap runs inside the black-out callback so it happens while the screen is
 		// dark, and then the second call fades back in.
-		SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate (delegate {
+		SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate (delegate {
 			gameObject.SetActive (false);
 			nextScene.SetActive (true);
 			BackgroundInstances.mainInstance.ToggleObject (true);
 			Destroy (gameObject);
-			SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate (null, false);
+			SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate (null, false);
 		});
 
 	}

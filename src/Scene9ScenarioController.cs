@@ -321,7 +321,7 @@ public class Scene9ScenarioController : MonoBehaviour {
 					SpineAnimationUtils.SetCallbackAfterAnimationComplete(rocket.state, "polet", delegate {
 						// The music fades over the black-out duration so that both finish together
 						// when the next chapter loads.
-						SoundManager.instance.FadeBackgroundMusicVolume(AnimationCurve.Linear(0f, 1f, 1f, 0f), SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.getAnimationTime);
+						SoundManager.instance.FadeBackgroundMusicVolume(AnimationCurve.Linear(0f, 1f, 1f, 0f), SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.getAnimationTime);
 
 						ChaptersManager.ChapterComplete();
 					});

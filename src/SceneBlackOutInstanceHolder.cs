@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public static class SceneBlackOutInstanceHolder
 {
-    public static ISceneBlackOut BlACK_OUT_EFFECT
+    public static ISceneBlackOut BLACK_OUT_EFFECT
     {
         get;
         private set;
@@ -14,9 +14,9 @@ public static class SceneBlackOutInstanceHolder
     public static void SetBlackOutEffect(ISceneBlackOut newInstance)
     {
         // The first registered instance wins; registering the same instance again does nothing.
-        if (BlACK_OUT_EFFECT != null)
+        if (BLACK_OUT_EFFECT != null)
         {
-            if (BlACK_OUT_EFFECT == newInstance)
+            if (BLACK_OUT_EFFECT == newInstance)
             {
                 return;
             }
@@ -26,6 +26,6 @@ public static class SceneBlackOutInstanceHolder
             GameObject.Destroy((newInstance as MonoBehaviour).gameObject);
             return;
         }
-        BlACK_OUT_EFFECT = newInstance;
+        BLACK_OUT_EFFECT = newInstance;
     }
 }

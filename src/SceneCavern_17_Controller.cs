@@ -207,7 +207,7 @@ public class ScenarioInLabyrinth18 : BaseScenarioController
     {
         DisableManMovement();
 
-        SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(() =>
+        SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(() =>
         {
             if (rotatableBackground)
             {
@@ -225,7 +225,7 @@ public class ScenarioInLabyrinth18 : BaseScenarioController
             // controller.
             currentScenario.RunScenario(() => { BackToLabytinth(currentScenario.gameObjCached); });
             
-            SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate();
+            SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate();
         });
     }
 
@@ -234,7 +234,7 @@ public class ScenarioInLabyrinth18 : BaseScenarioController
     /// </summary>
     private void BackToLabytinth(GameObject currentScenarioObj)
     {
-        SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(() =>
+        SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(() =>
         {
             BackgroundInstances.ShowOnlyMainBackground();
             CameraAnimation.instance.SetCameraLocalPosition(GameConstants.VECTOR3_ZERO);
@@ -242,7 +242,7 @@ public class ScenarioInLabyrinth18 : BaseScenarioController
             currentScenarioObj.SetActive(false);
             manMovementEnabled = true;
             
-            SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate();
+            SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate();
         });
     }
 
@@ -438,12 +438,12 @@ public class Scene18ScenarioController : MonoBehaviour
             return;
         }
 
-        SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(() =>
+        SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(() =>
         {
             currentScenario.DisableScenarioObjects();
             SetupNextScenario();
             currentScenario.Play(ScenarioComplete);
-            SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate();
+            SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate();
         });
     }
 

@@ -267,7 +267,7 @@ public class SceneController : MonoBehaviour
 
     public void Activate17Scene()
     {
-        SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(() => StartCoroutine(Load17Scene()), true, false);
+        SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(() => StartCoroutine(Load17Scene()), true, false);
     }
 
     /// <summary>
@@ -287,7 +287,7 @@ public class SceneController : MonoBehaviour
         CameraAnimation.instance.PlayCameraAnimationByAnimationName("MoveToScene17");
         // Fades back in only after the new branch, scenario and camera move are set, so the switch
         // happens behind the black screen.
-        SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT.Animate(() => { }, false, false);
+        SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT.Animate(() => { }, false, false);
     }
 
     /// <summary>

@@ -43,7 +43,7 @@ public class TransitionsTests
     {
         EngineHost.Reset();
         ColorAnimation blackOut = RegisterBlackOut(0.5f);
-        ISceneBlackOut effect = SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT;
+        ISceneBlackOut effect = SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT;
         int covered = 0;
         effect.Animate(() => { covered++; effect.Animate(null, false, true); });
         Assert.True(blackOut.gameObjCached.activeSelf);
@@ -66,7 +66,7 @@ public class TransitionsTests
     {
         EngineHost.Reset();
         ColorAnimation blackOut = RegisterBlackOut(0.5f);
-        ISceneBlackOut effect = SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT;
+        ISceneBlackOut effect = SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT;
         effect.Animate(null);
         Play.Seconds(0.6f);
         Assert.Equal(1f, Alpha(blackOut), 3);
@@ -85,7 +85,7 @@ public class TransitionsTests
         SceneBlackOutInstanceHolder.SetBlackOutEffect(other.AddComponent<ColorAnimation>());
         Play.Frames(1);
         Assert.True(other == null);
-        Assert.Same(blackOut, SceneBlackOutInstanceHolder.BlACK_OUT_EFFECT);
+        Assert.Same(blackOut, SceneBlackOutInstanceHolder.BLACK_OUT_EFFECT);
     }
 
     [Fact]
