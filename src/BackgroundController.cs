@@ -48,19 +48,19 @@ public partial class BackgroundController : MonoBehaviour, IMainBackground, IRot
 
 		public BackgroundObjectsController Clone()
 		{
-			BackgroundObjectsController kopiya = new BackgroundObjectsController();
-			kopiya.parent = this.parent;
-			kopiya.halfSpawnZone = this.halfSpawnZone;
-			kopiya.spawnZoneDepth = this.spawnZoneDepth;
-			kopiya.speed = this.speed;
-			kopiya.randomizePosition = this.randomizePosition;
+			BackgroundObjectsController copy = new BackgroundObjectsController();
+			copy.parent = this.parent;
+			copy.halfSpawnZone = this.halfSpawnZone;
+			copy.spawnZoneDepth = this.spawnZoneDepth;
+			copy.speed = this.speed;
+			copy.randomizePosition = this.randomizePosition;
 
-			kopiya.layers = this.layers;
-			kopiya.useSpeedBySize = this.useSpeedBySize;
-			kopiya.useAlphaBySize = this.useAlphaBySize;
-			kopiya.speedBySizeCurve = this.speedBySizeCurve;
-			kopiya.alphaBySizeCurve = this.alphaBySizeCurve;
-			return kopiya;
+			copy.layers = this.layers;
+			copy.useSpeedBySize = this.useSpeedBySize;
+			copy.useAlphaBySize = this.useAlphaBySize;
+			copy.speedBySizeCurve = this.speedBySizeCurve;
+			copy.alphaBySizeCurve = this.alphaBySizeCurve;
+			return copy;
 		}
 
 
@@ -263,20 +263,20 @@ public partial class BackgroundController : MonoBehaviour, IMainBackground, IRot
 
 		// Clones are taken before Init, so the two extra tree layers share settings but get their
 		// own elements. The layers array itself is shared.
-		var a = trees.Clone();
-		var b = trees.Clone();
+		var treesTwo = trees.Clone();
+		var treesThree = trees.Clone();
 
 		trees.Init(GetBackgroundObjects(treesLayerOne), myCamera, direction);
-		a.Init(GetBackgroundObjects(treesLayerTwo), myCamera, direction);
-		b.Init(GetBackgroundObjects(treesLayerThree), myCamera, direction);
+		treesTwo.Init(GetBackgroundObjects(treesLayerTwo), myCamera, direction);
+		treesThree.Init(GetBackgroundObjects(treesLayerThree), myCamera, direction);
 
 		backgroundObjectsControllers = new BackgroundObjectsController[5];
 
 		backgroundObjectsControllers[0] = trees;
 		backgroundObjectsControllers[1] = stars;
 		backgroundObjectsControllers[2] = spaceLines;
-		backgroundObjectsControllers[3] = a;
-		backgroundObjectsControllers[4] = b;
+		backgroundObjectsControllers[3] = treesTwo;
+		backgroundObjectsControllers[4] = treesThree;
 
 		if (setRotationAngleAtStart)
 		{
