@@ -362,7 +362,7 @@ public partial class BackgroundController : MonoBehaviour, IMainBackground, IRot
 			var layerInfo = this.stars.layers [i];
 			for (int j = 0; j < layerInfo.objectsNumber; j++)
 			{
-				var objet = (GameObject)GameObject.Instantiate(starsPrefabs[prefabIndex]);
+				var objet = GameObject.Instantiate(starsPrefabs[prefabIndex]);
 				objet.layer = LayerMask.NameToLayer(BACKGROUND_LAYER);
 				objet.transform.SetParent(starsParent);
 				objet.transform.localPosition = this.stars.GetRandomPointInsideSpawnZone();
