@@ -124,15 +124,14 @@ public class JalbenorUtils
     }
 
     /// <summary>
-    /// Signed angle in degrees from vector1 to vector2, range -180 to 180; the cross and dot names
-    /// are swapped against the math they compute. E.g. (1,0) to (0,1) gives 90.
+    /// Signed angle in degrees from vector1 to vector2, range -180 to 180. E.g. (1,0) to (0,1)
+    /// gives 90.
     /// </summary>
     public static float GetAngleBetween(Vector2 vector1, Vector2 vector2)
     {
-        float cross = vector1.x * vector2.x + vector1.y * vector2.y;
-        float dot = vector1.x * vector2.y - vector1.y * vector2.x;
-        float angle = 180f / Mathf.PI * Mathf.Atan2(dot, cross);
-        return angle;
+        float dot = vector1.x * vector2.x + vector1.y * vector2.y;
+        float cross = vector1.x * vector2.y - vector1.y * vector2.x;
+        return 180f / Mathf.PI * Mathf.Atan2(cross, dot);
     }
 
     public static Vector2 RotateVector2d(Vector2 vector, float degrees)
