@@ -15,11 +15,11 @@ public class LeaveOnlySelectedSlots : MonoBehaviour
 
     void Awake()
     {
-        var s = GetComponentInChildren<SkeletonAnimation> ();
-        if (s != null) {
-            s.Initialize(false);
+        var skeletonAnimation = GetComponentInChildren<SkeletonAnimation> ();
+        if (skeletonAnimation != null) {
+            skeletonAnimation.Initialize(false);
 
-            var slotsList = s.skeleton.Slots;
+            var slotsList = skeletonAnimation.skeleton.Slots;
             bool needToDisableAttachment = true;
             int count = 0;
             foreach (var slot in slotsList) {
