@@ -25,9 +25,9 @@ public class SetAttachmentsToSlots : MonoBehaviour
 
     void Awake()
     {
-        var sa = GetComponentInChildren<SkeletonAnimation>();
+        var skeleton = GetComponentInChildren<SkeletonAnimation>();
         foreach (var item in attachmentsData) {
-            item.Apply(sa);
+            item.Apply(skeleton);
         }
     }
 }
