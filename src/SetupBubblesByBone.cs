@@ -29,9 +29,9 @@ public class SetupBubblesByBone : MonoBehaviour
 	public void Setup ()
 	{
 		Spine.Bone bone = targetSkeleton.skeleton.FindBone(boneName);
-		Vector3 offset = targetSkeleton.transform.TransformPoint(new Vector3(bone.worldX, bone.worldY, 0f));
+		Vector3 bonePosition = targetSkeleton.transform.TransformPoint(new Vector3(bone.worldX, bone.worldY, 0f));
 		if (centralBubble != null) {
-			centralBubble.position = offset + centerOffset;
+			centralBubble.position = bonePosition + centerOffset;
 		}
 		if (leftBubble != null) {
 			// The side bubbles read centralBubble.position, so they need centralBubble assigned.
