@@ -203,28 +203,28 @@ public static class Utility{
 	/// the same point twice, and a line that misses the rectangle gives an empty list.
 	/// </summary>
 	public static List<Vector2> GetIntersectionPoint(Vector2 lineStart, Vector2 lineEnd, Rect rect){
-		List<Vector2> cornerPoints = new List<Vector2>();
+		List<Vector2> intersectionPoints = new List<Vector2>();
 		var point = GetIntersectionPointBetweenTwoLines(lineStart, lineEnd, new Vector2(rect.xMin, rect.yMax), new Vector2(rect.xMax, rect.yMax));
 		if(point != null){
-			cornerPoints.Add(point.Value);
+			intersectionPoints.Add(point.Value);
 		}
 
 		point = GetIntersectionPointBetweenTwoLines(lineStart, lineEnd, new Vector2(rect.xMin, rect.yMin), new Vector2(rect.xMax, rect.yMin));
 		if(point != null){
-			cornerPoints.Add(point.Value);
+			intersectionPoints.Add(point.Value);
 		}
 
 		point = GetIntersectionPointBetweenTwoLines(lineStart, lineEnd, new Vector2(rect.xMin, rect.yMin), new Vector2(rect.xMin, rect.yMax));
 		if(point != null){
-			cornerPoints.Add(point.Value);
+			intersectionPoints.Add(point.Value);
 		}
 
 		point = GetIntersectionPointBetweenTwoLines(lineStart, lineEnd, new Vector2(rect.xMax, rect.yMin), new Vector2(rect.xMax, rect.yMax));
 		if(point != null){
-			cornerPoints.Add(point.Value);
+			intersectionPoints.Add(point.Value);
 		}
 
-		return cornerPoints;
+		return intersectionPoints;
 	}
 
 	/// <summary>
