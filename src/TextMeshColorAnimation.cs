@@ -93,7 +93,7 @@ public class TextMeshColorAnimation : MonoBehaviour
 
     public void Animate()
     {
-        Animate(animationTime, (System.Action)null);
+        Animate(animationTime, null);
     }
 
     public void Animate(System.Action callback, bool forward = true)
