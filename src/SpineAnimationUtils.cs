@@ -236,10 +236,8 @@ public static class SpineAnimationUtils
 
     public static void PlaySoundEvents(this AnimationState state)
     {
-        AnimationState.EventDelegate eventDelegate = null;
-        eventDelegate = OnEventPlaySound;
         // Permanent subscription; calling twice plays each sound twice.
-        state.Event += eventDelegate;
+        state.Event += OnEventPlaySound;
     }
 
     public static void PlaySoundEventWithCondition(this AnimationState state, Func<Event, bool> condition)
