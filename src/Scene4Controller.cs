@@ -110,7 +110,7 @@ public class Scene4Controller : SceneObjectBase {
 
 		// Fires PlayStaticAnimation once after staticAnimationDelay seconds, while the timer is
 		// running and Update ticks it.
-		staticaTimer = new BaseTimer (staticAnimationDelay, false, new System.Action (PlayStaticAnimation));
+		staticaTimer = new BaseTimer (staticAnimationDelay, false, PlayStaticAnimation);
 
 		// Initialized here so its state exists before sound events are hooked to it.
 		_homeBubbleSkeleton.Initialize (false);
