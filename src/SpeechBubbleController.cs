@@ -183,7 +183,7 @@ public class SpeechBubbleController : MonoBehaviour
 
 	public void PlayHideAnimation ()
 	{
-		PlayHideAnimation ((System.Action)null);
+		PlayHideAnimation (null);
 	}
 
 	public void PlayHideAnimation (System.Action onAnimationComplete)
