@@ -105,7 +105,7 @@ public class Scene1BubblesController : MonoBehaviour
         }
     }
 
-    private void RelePlusAnimationFireAnimationComplete(Spine.AnimationState StateMachineBehaviour, int trackIndex, int loop)
+    private void RelePlusAnimationFireAnimationComplete(Spine.AnimationState state, int trackIndex, int loop)
     {
         shipFire.GetComponent<SkeletonAnimation>().state.Complete -= RelePlusAnimationFireAnimationComplete;
         shipFire.SetActive(false);
@@ -137,11 +137,11 @@ public class Scene1BubblesController : MonoBehaviour
 
         if (Input.GetMouseButtonDown(0))
         {
-            RaycastHit2D myData = JalbenorUtils.Raycast2D();
+            RaycastHit2D hit = JalbenorUtils.Raycast2D();
 
-            if (myData && myData.collider != null)
+            if (hit && hit.collider != null)
             {
-                ProcessTouch(myData.transform.gameObject);
+                ProcessTouch(hit.transform.gameObject);
                 return;
             }
 
@@ -155,9 +155,9 @@ public class Scene1BubblesController : MonoBehaviour
             Touch touch = Input.GetTouch(0);
             if (touch.phase == TouchPhase.Ended)
             {
-                RaycastHit2D myData = JalbenorUtils.Raycast2D();
+                RaycastHit2D hit = JalbenorUtils.Raycast2D();
                 
-                if ((myData) && (myData.collider != null))
+                if ((hit) && (hit.collider != null))
                 {
                     needProcessTouch = true;
                 }
@@ -194,10 +194,10 @@ public class Scene1BubblesController : MonoBehaviour
 
         foreach (Transform child in childsObj)
         {
-            GameObject child1 = child.gameObject;
-            child1.gameObject.SetActive(true);
-            child1.GetComponent<SkeletonAnimation>().state.SetAnimation(0, "fade_in", false);
-            child1.GetComponent<SkeletonAnimation>().state.AddAnimation(0, "idle", true, 0f);
+            GameObject childObj = child.gameObject;
+            childObj.gameObject.SetActive(true);
+            childObj.GetComponent<SkeletonAnimation>().state.SetAnimation(0, "fade_in", false);
+            childObj.GetComponent<SkeletonAnimation>().state.AddAnimation(0, "idle", true, 0f);
         }
         ToggleBubbleColliders(true);
 
