@@ -519,7 +519,7 @@ public class Scene1KuthShipController : MonoBehaviour
         
 
         // Jalbenor's tap reaction is blocked while track 9 is busy.
-        if (_spaceshipSkeleton.state.GetCurrent(9) == null)
+        if (_spaceshipSkeleton.state.GetCurrent(Scene1BubblesController.SHIP_ANIMATION_TRACK_ID) == null)
         {
             if (obj.name.Equals("JalbenorInteractive"))
             {
