@@ -590,7 +590,7 @@ public class Scene1KuthShipController : MonoBehaviour
             }
         }
 
-        GameObject tempObj = null;
+        GameObject touchedObj = null;
         if (Input.touchCount > 0)
         {
             var touch = Input.GetTouch(0);
@@ -601,15 +601,15 @@ public class Scene1KuthShipController : MonoBehaviour
                 RaycastHit2D hit = JalbenorUtils.Raycast2D((Vector2)JalbenorUtils.mainCamera.ScreenToWorldPoint(touch.position));
                 if (hit)
                 {
-                    tempObj = hit.transform.gameObject;
+                    touchedObj = hit.transform.gameObject;
 							needProcessTouch = true;
                 }
             }
         }
 
         if (needProcessTouch) {
-            if (tempObj != null) {
-                DoTouch(tempObj);
+            if (touchedObj != null) {
+                DoTouch(touchedObj);
             }
             needProcessTouch = false;
         }
