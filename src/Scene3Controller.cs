@@ -99,7 +99,7 @@ public class Scene3Controller : SceneObjectBase
 	static private int _currentDreamBubbleIndexInTent = 2;
 	
 	private AudioSource bonfireAudioSource;
-	private bool _wakedUP = false;
+	private bool _wakedUp = false;
 	private bool _achievementUnlocked = false;
 
 	public Transform jalbenorPosAfter4Scene;
@@ -605,7 +605,7 @@ public class Scene3Controller : SceneObjectBase
 		ToggleLabyrinth( false );
 		tent.SetActive(true);
 		_wasInChum = true;
-		_wakedUP = false;
+		_wakedUp = false;
 		BackgroundInstances.ShowOnlyRotatableBackground();
 		BackgroundInstances.rotatableInstance.FlipDirection(false, true);
 		
@@ -644,7 +644,7 @@ public class Scene3Controller : SceneObjectBase
 	{
 		// Once the raven is waking, late bubble completions must not advance the index or restart
 		// a dream.
-		if( _wakedUP )
+		if( _wakedUp )
 			return;
 		
 		// The index still points at the bubble that just finished. It must be marked before the
@@ -689,7 +689,7 @@ public class Scene3Controller : SceneObjectBase
 		if( _tentComplete || jalbenorInTentSkeleton.state.GetCurrent( 0 ) != null )
 			return;
 
-		_wakedUP = true;
+		_wakedUp = true;
 		// The index can equal the array length only if a caller passes it in unwrapped. Both
 		// callers here reset it to 0 first, so this check never fires on the shown paths.
 		dreamBubblesInTent[_currentDreamBubbleIndexInTent].HideOrDisable( ref bubbleHideTweener );
