@@ -590,7 +590,7 @@ public class Scene4Controller : SceneObjectBase {
 			}
 		}
 
-		GameObject  collider = null;
+		GameObject  touchedObj = null;
 		
 		// Touches count only when the first touch ends over a collider.
 		if (Input.touchCount > 0)
@@ -599,7 +599,7 @@ public class Scene4Controller : SceneObjectBase {
 			{
 				hit = JalbenorUtils.Raycast2D ();
 				if (hit) {
-					collider = hit.transform.gameObject;
+					touchedObj = hit.transform.gameObject;
 					processed = true;
 				}
 			}
@@ -607,7 +607,7 @@ public class Scene4Controller : SceneObjectBase {
 		
 		if (processed)
 		{
-			DoTouch(collider);
+			DoTouch(touchedObj);
 			processed = false;
 			
 			return;
