@@ -28,7 +28,7 @@ public class Scene8_5Controller : MonoBehaviour {
 
 		SoundManager.instance.MixNewBackgroundMusic(backgroundClipAfterTree);
 
-		((Component)JalbenorUtils.mainCamera).transform.localPosition = new Vector3(0, 0, 0);
+		JalbenorUtils.mainCamera.transform.localPosition = new Vector3(0, 0, 0);
 		_jalbenorSkeleton = jalbenorGameObject.GetComponent<SkeletonAnimation>();
 		SpineAnimationUtils.PlaySoundEvents(_jalbenorSkeleton.state);
 		_jalbenorSkeleton.state.SetAnimation(0, "scene8_dop", false);
