@@ -1129,9 +1129,7 @@ public class Scene5Controller : SceneObjectBase, IContainStringValuesList {
         leftArrowScene7Bubble.PlayHideAnimation();
         rightArrowScene7Bubble.PlayHideAnimation();
 
-        shipBubble.PlayHideAnimation(() => {
-            Scene7Idle2ShowHomeBubbleFadeOutComplete();
-        });
+        shipBubble.PlayHideAnimation(Scene7Idle2ShowHomeBubbleFadeOutComplete);
     }
 
     private void Scene7Idle2ShowHomeBubbleFadeOutComplete() {
@@ -1156,9 +1154,7 @@ public class Scene5Controller : SceneObjectBase, IContainStringValuesList {
         rightArrowScene7Bubble.PlayHideAnimation();
 
         shipBubble.PlayHideAnimation(() => {
-            JalbenorInteractiveController.instance.ExecuteActionAfterInteractiveAnimation(() => {
-                afterBubblesHidden();
-            });
+            JalbenorInteractiveController.instance.ExecuteActionAfterInteractiveAnimation(afterBubblesHidden);
         });
     }
 
@@ -1369,9 +1365,7 @@ public class Scene5Controller : SceneObjectBase, IContainStringValuesList {
 
     private void Scene7SunTreasureCompleteShowHomeStory() {
         rightArrowScene7Bubble.PlayHideAnimation();
-        shipBubble.PlayHideAnimation(() => {
-            Scene7SunTreasureCompleteShowHomeHistoryFadeOutComplete();
-        });
+        shipBubble.PlayHideAnimation(Scene7SunTreasureCompleteShowHomeHistoryFadeOutComplete);
     }
 
     private void Scene7SunTreasureCompleteShowHomeHistoryFadeOutComplete() {
@@ -1552,9 +1546,7 @@ public class Scene5Controller : SceneObjectBase, IContainStringValuesList {
                     } else {
                         moonAndSunAudio.MovingToSun(CameraAnimation.instance.PlayAnimation("vetka_2-levo"));
                     }
-                    SpineAnimationUtils.PlayAnimationWithOnCompleteCallback(_jalbenorSkeleton.state, "vetka_2-levo", () => {
-                        onComplete();
-                    });
+                    SpineAnimationUtils.PlayAnimationWithOnCompleteCallback(_jalbenorSkeleton.state, "vetka_2-levo", onComplete);
                 });
             });
         });
@@ -1578,9 +1570,7 @@ public class Scene5Controller : SceneObjectBase, IContainStringValuesList {
                     } else {
                         moonAndSunAudio.MovingToMoon(CameraAnimation.instance.PlayAnimation("vetka_1-pravo", false));
                     }
-                    SpineAnimationUtils.PlayAnimationWithOnCompleteCallback(_jalbenorSkeleton.state, "vetka_1-pravo", () => {
-                        onComplete();
-                    });
+                    SpineAnimationUtils.PlayAnimationWithOnCompleteCallback(_jalbenorSkeleton.state, "vetka_1-pravo", onComplete);
                 });
             });
         });
