@@ -23,7 +23,7 @@ public class ChapterObjectData10_17
 			return chapterScenarioController;
 		}
 
-		loadedChapterobject = GameObject.Instantiate(Resources.Load("Chapters/ChaptersObjects/" + resourcesObjectName) as GameObject, parent) as GameObject;
+		loadedChapterobject = GameObject.Instantiate(Resources.Load("Chapters/ChaptersObjects/" + resourcesObjectName) as GameObject, parent);
 		chapterScenarioController = loadedChapterobject.GetComponent<BaseScenario10_17Controller>();
 
 		return chapterScenarioController;
