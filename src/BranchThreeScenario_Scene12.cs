@@ -73,8 +73,7 @@ public class BranchThreeScenario_Scene12 : BaseScenario10_17Controller
 
 	public override void SetupSceneForChapter()
 	{
-        var cameraAnimation = CameraAnimation.instance;
-        cameraAnimation.SetCamereToAnimationStartOrEnd(cameraAnimationName, true);
+		CameraAnimation.instance.SetCamereToAnimationStartOrEnd(cameraAnimationName, true);
 		SpineAnimationUtils.SetAnimationToEnd(scenarioController.manInRocket, manAnimation, 0);
 
 		// The Z position and first scenario are applied one frame later, after the camera and hero
