@@ -17,7 +17,7 @@ public class ScenarioInHollowScene18 : BaseScenarioController
     public override void SetupScenarioObjects()
     {
         base.SetupScenarioObjects();
-        CameraAnimation.instance.SetCameraAnchoredPosition(new Vector3(0, 0, 0), true,
+        CameraAnimation.instance.SetCameraAnchoredPosition(GameConstants.VECTOR3_ZERO, true,
             CameraAnimation.EAncorType.BOTTOM);
     }
 
