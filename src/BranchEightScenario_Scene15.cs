@@ -76,14 +76,14 @@ public class BranchEightScenario_Scene15 : BaseScenario10_17Controller {
 
 		// The distance sound is optional on each star and is initialised only when the component
 		// is there.
-		PlaySoundAccordingToDistance p1 = star3.GetComponent<PlaySoundAccordingToDistance> ();
-		if (p1 != null) {
-			p1.Init (scenarioController.manInRocket);
+		PlaySoundAccordingToDistance star3DistanceSound = star3.GetComponent<PlaySoundAccordingToDistance> ();
+		if (star3DistanceSound != null) {
+			star3DistanceSound.Init (scenarioController.manInRocket);
 		}
 		
-		PlaySoundAccordingToDistance p2 = star4.GetComponent<PlaySoundAccordingToDistance> ();
-		if (p2 != null) {
-			p2.Init (scenarioController.manInRocket);
+		PlaySoundAccordingToDistance star4DistanceSound = star4.GetComponent<PlaySoundAccordingToDistance> ();
+		if (star4DistanceSound != null) {
+			star4DistanceSound.Init (scenarioController.manInRocket);
 		}
 	}
 
