@@ -434,7 +434,7 @@ public class SceneController : MonoBehaviour
 
     public void SetIdleStateForMainCharacter()
     {
-        manInRocket.state.SetAnimation(0, "idle", true);
+        manInRocket.state.SetAnimation(mainTrackIdxForAnims, "idle", true);
         PlayManEyesBlinkingAnim(false);
     }
 
@@ -460,7 +460,7 @@ public class SceneController : MonoBehaviour
         eyeBlinkTimer.Pause();
     }
 
-    public void PlayAnimationOnMainCharacterAndReturnToIdle(string animNam, int track = 0, bool resetScaleOverride = true)
+    public void PlayAnimationOnMainCharacterAndReturnToIdle(string animNam, int track = mainTrackIdxForAnims, bool resetScaleOverride = true)
     {
         if (resetScaleOverride)
         {
@@ -469,12 +469,12 @@ public class SceneController : MonoBehaviour
 
         manInRocket.state.SetAnimation(track, animNam, false);
         // Idle is always queued on track 0, even when the one-shot plays on another track.
-        manInRocket.state.AddAnimation(0, "idle", true, 0);
+        manInRocket.state.AddAnimation(mainTrackIdxForAnims, "idle", true, 0);
     }
 
     public void PointOnArrowAndReturnBubbles()
     {
-        PlayAnimationOnMainCharacterAndReturnToIdle("von_ona", 0, true);
+        PlayAnimationOnMainCharacterAndReturnToIdle("von_ona", mainTrackIdxForAnims, true);
         JalbenorAnimationUtils.SetCallbackAfterAnimationComplete(manInRocket.state, "von_ona", () =>
         {
             ShowActiveSpeechBubbles();
