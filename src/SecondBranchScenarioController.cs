@@ -124,7 +124,7 @@ public class SecondBranchScenarioController : BaseScenario10_17Controller
         // Camera and character play clips of the same name together, so they stay in step for the
         // walk.
         CameraAnimation.instance.PlayAnimation("11_to4ka1_2");
-        mainCharacterAnimState.SetAnimation(0, "11_to4ka1_2", false);
+        mainCharacterAnimState.SetAnimation(mainTrackIdxForAnims, "11_to4ka1_2", false);
         JalbenorAnimationUtils.SetCallbackAfterAnimationComplete(mainCharacterAnimState, "11_to4ka1_2", () =>
         {
             scenarioController.SetIdleStateForMainCharacter();
@@ -177,7 +177,7 @@ public class SecondBranchScenarioController : BaseScenario10_17Controller
     private void ManLooksIntoTheHouse_Branch2()
     {
         scenarioController.HideActiveBubbles();
-        mainCharacterAnimState.SetAnimation(0, "11_v_dom", false);
+        mainCharacterAnimState.SetAnimation(mainTrackIdxForAnims, "11_v_dom", false);
         JalbenorAnimationUtils.SetCallbackAfterAnimationComplete(mainCharacterAnimState, "11_v_dom", scenarioController.SetIdleStateForMainCharacter);
         // The star appears on the man's "iz_doma" event rather than at the end of the clip, so it
         // comes out while he is still looking in.
@@ -216,13 +216,13 @@ public class SecondBranchScenarioController : BaseScenario10_17Controller
             // When the star looks up, the man looks up as well and turns left two seconds later.
             SpineAnimationUtils.RegisterAnimationEvent(starCharacterOnSecondBranch.state, "smotrit_vverh", () =>
             {
-                mainCharacterAnimState.SetAnimation(0, "smotrit_vverh", false);
-                mainCharacterAnimState.AddAnimation(0, "idle", true, 0);
+                mainCharacterAnimState.SetAnimation(mainTrackIdxForAnims, "smotrit_vverh", false);
+                mainCharacterAnimState.AddAnimation(mainTrackIdxForAnims, "idle", true, 0);
 
                 TimersManager.AddTimer(2f, () =>
                 {
-                    mainCharacterAnimState.SetAnimation(0, "11_povorot_vlevo", false);
-                    mainCharacterAnimState.AddAnimation(0, "idle", true, 0);
+                    mainCharacterAnimState.SetAnimation(mainTrackIdxForAnims, "11_povorot_vlevo", false);
+                    mainCharacterAnimState.AddAnimation(mainTrackIdxForAnims, "idle", true, 0);
                 });
             }, 1);
 
@@ -245,7 +245,7 @@ public class SecondBranchScenarioController : BaseScenario10_17Controller
         {
             SpineAnimationUtils.PlayAnimationWithOnCompleteCallback(starCharacterOnSecondBranch.state, "net", () =>
             {
-                mainCharacterAnimState.SetAnimation(0, "vzyal", false);
+                mainCharacterAnimState.SetAnimation(mainTrackIdxForAnims, "vzyal", false);
                 scenarioController.SetActiveSpeechBubbles(scenarioController.upArrowBubble);
             }, 3);
         });
