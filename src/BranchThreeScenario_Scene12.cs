@@ -74,7 +74,7 @@ public class BranchThreeScenario_Scene12 : BaseScenario10_17Controller
 	public override void SetupSceneForChapter()
 	{
 		CameraAnimation.instance.SetCamereToAnimationStartOrEnd(cameraAnimationName, true);
-		SpineAnimationUtils.SetAnimationToEnd(scenarioController.manInRocket, manAnimation, 0);
+		SpineAnimationUtils.SetAnimationToEnd(scenarioController.manInRocket, manAnimation, mainTrackIdxForAnims);
 
 		// The Z position and first scenario are applied one frame later, after the camera and hero
 		// have been placed at the animation end.
@@ -222,7 +222,7 @@ public class BranchThreeScenario_Scene12 : BaseScenario10_17Controller
 				scenarioController.HideActiveBubbles();
 
 				scenarioController.ResetOverridedScale();
-				mainCharacterAnimState.SetAnimation(0, "12_to4ka2_1", false);
+				mainCharacterAnimState.SetAnimation(mainTrackIdxForAnims, "12_to4ka2_1", false);
 				// The true argument is passed to the same camera animation used on the way right,
 				// presumably replaying it for the return trip.
 				CameraAnimation.instance.PlayCameraAnimationBySpineAnimationName(scenarioController.manInRocket, "12_to4ka1_2", true);
@@ -272,7 +272,7 @@ public class BranchThreeScenario_Scene12 : BaseScenario10_17Controller
 				scenarioController.HideActiveBubbles();
 				scenarioController.ResetOverridedScale();
 
-				mainCharacterAnimState.SetAnimation(0, "12_to4ka3_2", false);
+				mainCharacterAnimState.SetAnimation(mainTrackIdxForAnims, "12_to4ka3_2", false);
 				CameraAnimation.instance.PlayCameraAnimationBySpineAnimationName(scenarioController.manInRocket, "12_to4ka2_3", true);
 
 				SpineAnimationUtils.SetCallbackAfterAnimationComplete(mainCharacterAnimState, "12_to4ka3_2", () =>
@@ -315,7 +315,7 @@ public class BranchThreeScenario_Scene12 : BaseScenario10_17Controller
 				scenarioController.HideActiveBubbles();
 				scenarioController.ResetOverridedScale();
 
-				mainCharacterAnimState.SetAnimation(0, "12_to4ka4_5", false);
+				mainCharacterAnimState.SetAnimation(mainTrackIdxForAnims, "12_to4ka4_5", false);
 				CameraAnimation.instance.PlayCameraAnimationBySpineAnimationName(scenarioController.manInRocket, "12_to4ka4_5");
 				JalbenorAnimationUtils.SetCallbackAfterAnimationComplete(mainCharacterAnimState, "12_to4ka4_5", () =>
 				{
@@ -328,7 +328,7 @@ public class BranchThreeScenario_Scene12 : BaseScenario10_17Controller
 				scenarioController.HideActiveBubbles();
 
 				scenarioController.ResetOverridedScale();
-				mainCharacterAnimState.SetAnimation(0, "12_to4ka4_1", false);
+				mainCharacterAnimState.SetAnimation(mainTrackIdxForAnims, "12_to4ka4_1", false);
 
 				JalbenorAnimationUtils.SetCallbackAfterAnimationComplete(mainCharacterAnimState, "12_to4ka4_1", () =>
 				{
@@ -371,7 +371,7 @@ public class BranchThreeScenario_Scene12 : BaseScenario10_17Controller
 				scenarioController.HideActiveBubbles();
 
 				scenarioController.ResetOverridedScale();
-				mainCharacterAnimState.SetAnimation(0, "12_to4ka5_4", false);
+				mainCharacterAnimState.SetAnimation(mainTrackIdxForAnims, "12_to4ka5_4", false);
 
 				JalbenorAnimationUtils.SetCallbackAfterAnimationComplete(mainCharacterAnimState, "12_to4ka5_4", () =>
 				{
@@ -386,7 +386,7 @@ public class BranchThreeScenario_Scene12 : BaseScenario10_17Controller
 				// Track 3 holds the "12_idle_kust" overlay; it is cleared so it does not play over
 				// the picking animation.
 				mainCharacterAnimState.ClearTrack(3);
-				mainCharacterAnimState.SetAnimation(0, "12_sorval_kust", false);
+				mainCharacterAnimState.SetAnimation(mainTrackIdxForAnims, "12_sorval_kust", false);
 				JalbenorAnimationUtils.SetCallbackAfterAnimationComplete(mainCharacterAnimState, "12_sorval_kust", () =>
 				{
 					scenarioController.SetActiveSpeechBubbles(new SpeechBubbleController[] { scenarioController.arrowRightWithTail });
@@ -400,7 +400,7 @@ public class BranchThreeScenario_Scene12 : BaseScenario10_17Controller
 
 				CameraAnimation.instance.PlayCameraAnimationBySpineAnimationName(scenarioController.manInRocket, "12_to4ka4_5", true);
 				scenarioController.ResetOverridedScale();
-				mainCharacterAnimState.SetAnimation(0, "12_s_kustom", false);
+				mainCharacterAnimState.SetAnimation(mainTrackIdxForAnims, "12_s_kustom", false);
 				JalbenorAnimationUtils.SetCallbackAfterAnimationComplete(mainCharacterAnimState, "12_s_kustom", () =>
 				{
 					scenarioController.ChangeActiveScenario(SceneController.EScenarioPart.STANDING_NEAR_DEERS_WITH_BUSH);
@@ -415,11 +415,11 @@ public class BranchThreeScenario_Scene12 : BaseScenario10_17Controller
 				scenarioController.HideActiveBubbles();
 
 				scenarioController.ResetOverridedScale();
-				mainCharacterAnimState.SetAnimation(0, "12_kladet_kust", false);
+				mainCharacterAnimState.SetAnimation(mainTrackIdxForAnims, "12_kladet_kust", false);
 
 				SpineAnimationUtils.SetCallbackAfterAnimationComplete(mainCharacterAnimState, "12_kladet_kust", () =>
 				{
-					mainCharacterAnimState.SetAnimation(0, "12_idle_kust2", true);
+					mainCharacterAnimState.SetAnimation(mainTrackIdxForAnims, "12_idle_kust2", true);
 
 					deer1.state.SetAnimation(0, "roga_lestniza", false);
 					// The climb starts on the deer animation's "12_lesenka" event, not when the
