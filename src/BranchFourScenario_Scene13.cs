@@ -110,7 +110,7 @@ public class BranchFourScenario_Scene13 : BaseScenario10_17Controller
         if (scenarioController.activeScenario == SceneController.EScenarioPart.JUST_CLIMBED_4Branch) {
             if (clicledObj == scenarioController.bubbleStarClickable.gameobjCach) {
                 scenarioController.HideActiveBubbles ();
-                mainCharacterAnimState.SetAnimation(0, "von_ona", false);
+                mainCharacterAnimState.SetAnimation(mainTrackIdxForAnims, "von_ona", false);
                 JalbenorAnimationUtils.SetCallbackAfterAnimationComplete (mainCharacterAnimState, "von_ona", () => {
                     scenarioController.ShowActiveSpeechBubbles ();
                     scenarioController.SetIdleStateForMainCharacter ();
@@ -121,7 +121,7 @@ public class BranchFourScenario_Scene13 : BaseScenario10_17Controller
                 // normal scale.
                 scenarioController.ResetOverridedScale ();
                 scenarioController.HideActiveBubbles ();
-                mainCharacterAnimState.SetAnimation(0, "13_to4ka1_2", false);
+                mainCharacterAnimState.SetAnimation(mainTrackIdxForAnims, "13_to4ka1_2", false);
                 CameraAnimation.instance.PlayCameraAnimationByAnimationName("13_to4ka1_2");
                 SpineAnimationUtils.SetCallbackAfterAnimationComplete (mainCharacterAnimState, "13_to4ka1_2", () => {
                     scenarioController.EvaluateAchievement ("13_to4ka1_2");
@@ -132,7 +132,7 @@ public class BranchFourScenario_Scene13 : BaseScenario10_17Controller
             {
                 scenarioController.ResetOverridedScale ();
                 scenarioController.HideActiveBubbles ();
-                mainCharacterAnimState.SetAnimation(0, "13_to4ka1_3", false);
+                mainCharacterAnimState.SetAnimation(mainTrackIdxForAnims, "13_to4ka1_3", false);
                 CameraAnimation.instance.PlayCameraAnimationByAnimationName("13_to4ka1_3");
                 SpineAnimationUtils.SetCallbackAfterAnimationComplete (mainCharacterAnimState, "13_to4ka1_3", () => { 
                     scenarioController.ChangeActiveScenario(SceneController.EScenarioPart.BRANCH4_STANDING_UNDER_BEARS);
@@ -258,10 +258,10 @@ public class BranchFourScenario_Scene13 : BaseScenario10_17Controller
                 });              
             } else if (clicledObj == scenarioController.upArrowBubble.gameobjCach) {
                 scenarioController.HideActiveBubbles ();
-                mainCharacterAnimState.SetAnimation (0, "13_posadka", false);
+                mainCharacterAnimState.SetAnimation (mainTrackIdxForAnims, "13_posadka", false);
                 SpineAnimationUtils.SetCallbackAfterAnimationComplete (mainCharacterAnimState, "13_posadka", () => {
                     scenarioController.ActivateBranch (5);
-                    mainCharacterAnimState.SetAnimation (0, "13_naverh", false);
+                    mainCharacterAnimState.SetAnimation (mainTrackIdxForAnims, "13_naverh", false);
                     star.state.SetAnimation (0, "13_naverh", false);
                     CameraAnimation.instance.PlayAllCameraAnimationBySpineAnimationName(scenarioController.manInRocket, "13_naverh", false);
                     SpineAnimationUtils.SetCallbackAfterAnimationComplete (star.state, "13_naverh", () => {
@@ -282,7 +282,7 @@ public class BranchFourScenario_Scene13 : BaseScenario10_17Controller
                 SpineAnimationUtils.PlayAnimationWithOnCompleteCallback (mainCharacterAnimState, "rasskaz", () => {
                     SpineAnimationUtils.PlayAnimationWithOnCompleteCallback (star.state, "net", () => {
                         SpineAnimationUtils.PlayAnimationWithOnCompleteCallback (mainCharacterAnimState, "vzyal", () => {
-                            mainCharacterAnimState.SetAnimation(0, "13_na_vetku", false);
+                            mainCharacterAnimState.SetAnimation(mainTrackIdxForAnims, "13_na_vetku", false);
                             CameraAnimation.instance.PlayCameraAnimationBySpineAnimationName(scenarioController.manInRocket, "13_na_vetku");
                             // The turn is driven by the "razvorot" event in the animation so the
                             // facing flips mid-jump rather than at the start or end.
@@ -311,7 +311,7 @@ public class BranchFourScenario_Scene13 : BaseScenario10_17Controller
                             });
                         });
                     });
-                }, 0);
+                }, mainTrackIdxForAnims);
             }
         }
     }
