@@ -20,7 +20,7 @@ public class BranchSixScenario_Scene14 : BaseScenario10_17Controller
         // Used when the chapter is loaded directly: camera and hero are snapped to the end of
         // their entry animations instead of playing them.
         CameraAnimation.instance.SetCamereToAnimationStartOrEnd(cameraAnimationName, false);
-        SpineAnimationUtils.SetAnimationToEnd (scenarioController.manInRocket, manAnimation, 0);
+        SpineAnimationUtils.SetAnimationToEnd (scenarioController.manInRocket, manAnimation, mainTrackIdxForAnims);
         StartCoroutine (ExecuteNextFrame ());
     }
 
@@ -103,7 +103,7 @@ public class BranchSixScenario_Scene14 : BaseScenario10_17Controller
         // time, so at most one branch runs per tap.
         if (clicledObj == scenarioController.handUpBubble.gameobjCach) {
             scenarioController.HideActiveBubbles ();
-            mainCharacterAnimState.SetAnimation(0, "mne_naverkh", false);
+            mainCharacterAnimState.SetAnimation(mainTrackIdxForAnims, "mne_naverkh", false);
             // Track 0 is cleared so the star's head-turn on track 3 is not mixed with its idle.
             starCharacter.state.ClearTrack (0);
             starCharacter.state.SetAnimation (3, "14_povorot_golovi", false);
@@ -117,7 +117,7 @@ public class BranchSixScenario_Scene14 : BaseScenario10_17Controller
         } 
         if (clicledObj == scenarioController.arrowRightWithTail.gameobjCach) {
             scenarioController.HideActiveBubbles ();
-            mainCharacterAnimState.SetAnimation (0, "14_posadka", false);
+            mainCharacterAnimState.SetAnimation (mainTrackIdxForAnims, "14_posadka", false);
             starCharacter.state.SetAnimation (3, "14_povorot_golovi_obratno2", false);
             JalbenorAnimationUtils.SetCallbackAfterAnimationComplete (mainCharacterAnimState, "14_posadka", () => {       
                 // The camera plays the two ride parts back to back; the second starts from the
@@ -127,11 +127,11 @@ public class BranchSixScenario_Scene14 : BaseScenario10_17Controller
                         CameraAnimation.instance.PlayCameraAnimationByAnimationName("14_dogsRide_2");
                     }); 
                 ActivateStarWithFishingRod ();
-                mainCharacterAnimState.SetAnimation(0, "14_ezda", false);
+                mainCharacterAnimState.SetAnimation(mainTrackIdxForAnims, "14_ezda", false);
                 dogs.state.SetAnimation (0, "14_ezda", false);
                 starCharacter.state.SetAnimation (3, "14_ezda", false);
                 SpineAnimationUtils.SetCallbackAfterAnimationComplete (mainCharacterAnimState, "14_ezda", () => {
-                    mainCharacterAnimState.SetAnimation (0, "14_s_sanei", false);
+                    mainCharacterAnimState.SetAnimation (mainTrackIdxForAnims, "14_s_sanei", false);
                     SpineAnimationUtils.SetCallbackAfterAnimationComplete (mainCharacterAnimState, "14_s_sanei", () => {
                         scenarioController.SetLookDirectionForMainCharacter (false, true);
                         scenarioController.SetActiveSpeechBubbles (scenarioController.gearBubble); 
@@ -145,10 +145,10 @@ public class BranchSixScenario_Scene14 : BaseScenario10_17Controller
             SpineAnimationUtils.PlayAnimationWithOnCompleteCallback (mainCharacterAnimState, "rasskaz", () => {
                 starCharacter.state.SetAnimation (3, "14_net", false);
                 SpineAnimationUtils.SetCallbackAfterAnimationComplete (starCharacter.state, "14_net", () => {    
-                    mainCharacterAnimState.SetAnimation (0, "vzyal", false);
+                    mainCharacterAnimState.SetAnimation (mainTrackIdxForAnims, "vzyal", false);
                     // "14_k_udo4ke" is queued right after "vzyal"; the camera follows from its
                     // start callback, so it waits for the queue rather than starting with "vzyal".
-                    mainCharacterAnimState.AddAnimation (0, "14_k_udo4ke", false, 0);
+                    mainCharacterAnimState.AddAnimation (mainTrackIdxForAnims, "14_k_udo4ke", false, 0);
                     SpineAnimationUtils.SetCallbackAtAnimationStart (mainCharacterAnimState, "14_k_udo4ke", () => {
                         CameraAnimation.instance.PlayCameraAnimationBySpineAnimationName (scenarioController.manInRocket, "14_k_udo4ke");
                         scenarioController.ResetOverridedScale ();
@@ -165,7 +165,7 @@ public class BranchSixScenario_Scene14 : BaseScenario10_17Controller
             // The hero is placed 1 unit in front of the rod in Z so that the hook is drawn behind
             // him during the catch.
             JalbenorUtils.SetZLocalPos (mainCharacterTransf, fishingRod.transform.localPosition.z - 1f);
-            mainCharacterAnimState.SetAnimation (0, "15_na_kriu4ke", false);
+            mainCharacterAnimState.SetAnimation (mainTrackIdxForAnims, "15_na_kriu4ke", false);
             starCharacterWithFishingRod.state.SetAnimation (0, "15_na_kriu4ke", false);
             // This name has a space after "15_" and so differs from the one used on the hero and
             // the star.
