@@ -139,7 +139,7 @@ public class BranchEightScenario_Scene15 : BaseScenario10_17Controller {
 			
 				scenarioController.ResetOverridedScale();
 				scenarioController.HideActiveBubbles();
-				scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("von_ona", 0, true);
+				scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("von_ona", mainTrackIdxForAnims, true);
 				scenarioController.SetLookDirectionForMainCharacter (false, true);
 
 				JalbenorAnimationUtils.SetCallbackAfterAnimationComplete(mainCharacterAnimState, "von_ona", ()=> {
@@ -151,7 +151,7 @@ public class BranchEightScenario_Scene15 : BaseScenario10_17Controller {
 
 				scenarioController.ResetOverridedScale();
 				scenarioController.HideActiveBubbles();
-				scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("15_to4ka1_2", 0, true);
+				scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("15_to4ka1_2", mainTrackIdxForAnims, true);
 				CameraAnimation.instance.PlayCameraAnimationByAnimationName("15_to4ka1_2");
 
 				JalbenorAnimationUtils.SetCallbackAfterAnimationComplete(mainCharacterAnimState, "15_to4ka1_2", ()=> {
@@ -165,8 +165,8 @@ public class BranchEightScenario_Scene15 : BaseScenario10_17Controller {
 
 				scenarioController.ResetOverridedScale();
 				scenarioController.HideActiveBubbles();
-				mainCharacterAnimState.SetAnimation(0, "15_potrogal", false);
-				mainCharacterAnimState.AddAnimation(0, "ni4ego_ne_ponimayu", false, 0);
+				mainCharacterAnimState.SetAnimation(mainTrackIdxForAnims, "15_potrogal", false);
+				mainCharacterAnimState.AddAnimation(mainTrackIdxForAnims, "ni4ego_ne_ponimayu", false, 0);
 				// Track 2 of objectsOnTree plays the touched-object reaction, so the swing idle on
 				// track 1 keeps running.
 				scenarioController.objectsOnTree.state.SetAnimation (2, "15_potrogal", false);
@@ -181,7 +181,7 @@ public class BranchEightScenario_Scene15 : BaseScenario10_17Controller {
 			
 				scenarioController.ResetOverridedScale();
 				scenarioController.HideActiveBubbles();
-				scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("15_to4ka2_3", 0, true);
+				scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("15_to4ka2_3", mainTrackIdxForAnims, true);
 
 				// The depth changes mid-walk at the "z" event, so the character goes behind or in
 				// front of scene objects at the right frame, not at the start.
@@ -200,7 +200,7 @@ public class BranchEightScenario_Scene15 : BaseScenario10_17Controller {
 
 				scenarioController.ResetOverridedScale();
 				scenarioController.HideActiveBubbles();
-				scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("15_to4ka2_1", 0, true);
+				scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("15_to4ka2_1", mainTrackIdxForAnims, true);
 				CameraAnimation.instance.PlayCameraAnimationByAnimationName("15_to4ka1_2", true);
 
 				JalbenorAnimationUtils.SetCallbackAfterAnimationComplete(mainCharacterAnimState, "15_to4ka2_1", ()=> {
@@ -213,7 +213,7 @@ public class BranchEightScenario_Scene15 : BaseScenario10_17Controller {
 			if (clicledObj == scenarioController.handUpBubble.gameobjCach) {
 				
 				scenarioController.HideActiveBubbles();
-				scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("mne_naverkh", 0, true);
+				scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("mne_naverkh", mainTrackIdxForAnims, true);
 				scenarioController.SetLookDirectionForMainCharacter (false, true);
 				// Track 3 overrides star3's looking idle with a one-shot head turn toward the
 				// character.
@@ -241,7 +241,7 @@ public class BranchEightScenario_Scene15 : BaseScenario10_17Controller {
 								SpineAnimationUtils.PlayAnimationWithOnCompleteCallback(star4.state, "15_start", ()=> {
 
 									JalbenorUtils.SetZLocalPos(mainCharacterTransf, 16f);
-									scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("15_start", 0, true);
+									scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("15_start", mainTrackIdxForAnims, true);
 									SpineAnimationUtils.SetCallbackAfterAnimationComplete(mainCharacterAnimState, "15_start", ()=> {
 										scenarioController.SetActiveSpeechBubbles(new SpeechBubbleController[] {scenarioController.gearBubble});
 									});
@@ -256,7 +256,7 @@ public class BranchEightScenario_Scene15 : BaseScenario10_17Controller {
 			
 				scenarioController.ResetOverridedScale();
 				scenarioController.HideActiveBubbles();
-				scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("15_to4ka3_4", 0, true);
+				scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("15_to4ka3_4", mainTrackIdxForAnims, true);
 				CameraAnimation.instance.PlayCameraAnimationByAnimationName("15_to4ka3_4");
 
 				// The ermine slips into its burrow at the "gornostai" event of the walk, not when
@@ -275,7 +275,7 @@ public class BranchEightScenario_Scene15 : BaseScenario10_17Controller {
 				scenarioController.ResetOverridedScale();
 				scenarioController.HideActiveBubbles();
 
-				scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("15_to4ka3_2", 0, true);
+				scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("15_to4ka3_2", mainTrackIdxForAnims, true);
 				CameraAnimation.instance.PlayCameraAnimationByAnimationName("15_to4ka2_3", true);
 
 				JalbenorAnimationUtils.RegisterAnimationEvent (mainCharacterAnimState, "z", () => {
@@ -299,13 +299,13 @@ public class BranchEightScenario_Scene15 : BaseScenario10_17Controller {
 
 					SpineAnimationUtils.SetCallbackAfterAnimationComplete(star3.state, "15_net", ()=> {
 						star3.state.SetAnimation(1, "morgaet", true);
-						scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("vzyal", 0, true);
+						scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("vzyal", mainTrackIdxForAnims, true);
 
 						SpineAnimationUtils.SetCallbackAfterAnimationComplete(mainCharacterAnimState, "vzyal", ()=> {
 							scenarioController.SetActiveSpeechBubbles(new SpeechBubbleController[] {scenarioController.upArrowBubble});
 						});
 					});
-				}, 0);
+				}, mainTrackIdxForAnims);
 			} 
 			//------------------------------------------------------------
 			else if (clicledObj == scenarioController.upArrowBubble.gameobjCach) {
@@ -323,7 +323,7 @@ public class BranchEightScenario_Scene15 : BaseScenario10_17Controller {
 				// star4 and the swing together. Star4 is then hidden when its lift ends. Scene 9
 				// starts only after the camera lift clip ends.
 				SpineAnimationUtils.RegisterAnimationEvent(star3.state, "15_ka4eli_vverh", ()=> {
-					mainCharacterAnimState.SetAnimation(0, "15_ka4eli_vverh", false);
+					mainCharacterAnimState.SetAnimation(mainTrackIdxForAnims, "15_ka4eli_vverh", false);
 					star4.state.SetAnimation(0, "15_ka4eli_vverh", false);
 					scenarioController.objectsOnTree.state.SetAnimation(1, "15_ka4eli_vverh", false);
 
@@ -358,7 +358,7 @@ public class BranchEightScenario_Scene15 : BaseScenario10_17Controller {
 			if (clicledObj == scenarioController.arrowRightWithTail.gameobjCach) {
 				
 				scenarioController.HideActiveBubbles();
-				scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("15_to4ka4_3", 0, true);
+				scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("15_to4ka4_3", mainTrackIdxForAnims, true);
 
 				// Walking back right lets the ermine climb from the burrow to the branch edge at
 				// the "gornostai2" event.
