@@ -59,7 +59,7 @@ public class Branch9Scenario_Scene16 : BaseScenario10_17Controller {
 					// the skeleton origin whatever pose the looking animations left.
 					JalbenorUtils.SetLocalXYToZero(sun.transform);
 					sun.state.SetAnimation(0, "podnimaet_geroya_v_ribu", false);
-					mainCharacterAnimState.SetAnimation(0, "16_v_ribu", false);
+					mainCharacterAnimState.SetAnimation(mainTrackIdxForAnims, "16_v_ribu", false);
 
 					// Scene 17 is activated only when the character's lift animation finishes, not
 					// the sun's.
@@ -97,7 +97,7 @@ public class Branch9Scenario_Scene16 : BaseScenario10_17Controller {
 			if (clicledObj == scenarioController.leftArrowBubble.gameobjCach) {
 				
 				scenarioController.HideActiveBubbles();
-				scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("16_to4ka1_2", 0, true);
+				scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("16_to4ka1_2", mainTrackIdxForAnims, true);
 				CameraAnimation.instance.PlayCameraAnimationByAnimationName("16_to4ka1_2");
 				// Whichever of the sun and moon are already awake turn their heads to follow the
 				// walk.
@@ -111,7 +111,7 @@ public class Branch9Scenario_Scene16 : BaseScenario10_17Controller {
 			else if (clicledObj == scenarioController.rightArrow.gameobjCach) {
 
 				scenarioController.HideActiveBubbles();
-				scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("16_to4ka1_3", 0, true);
+				scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("16_to4ka1_3", mainTrackIdxForAnims, true);
 				CameraAnimation.instance.PlayCameraAnimationByAnimationName("16_to4ka1_3");
 				SunAndMoonLooking("16_sledit_1_3");
 
@@ -127,8 +127,8 @@ public class Branch9Scenario_Scene16 : BaseScenario10_17Controller {
 				// SetIdleStateForMainCharacter in the completion callback returns the character to
 				// idle.
 				scenarioController.StopManBlinking();
-				mainCharacterAnimState.SetAnimation(0, "smotrit_vverh", false);
-				mainCharacterAnimState.AddAnimation(0, "ni4ego_ne_ponimayu", false, 0);
+				mainCharacterAnimState.SetAnimation(mainTrackIdxForAnims, "smotrit_vverh", false);
+				mainCharacterAnimState.AddAnimation(mainTrackIdxForAnims, "ni4ego_ne_ponimayu", false, 0);
 
 				SpineAnimationUtils.SetCallbackAfterAnimationComplete(mainCharacterAnimState, "ni4ego_ne_ponimayu", ()=> {
 					scenarioController.SetIdleStateForMainCharacter();
@@ -146,7 +146,7 @@ public class Branch9Scenario_Scene16 : BaseScenario10_17Controller {
 			//------------------------------------------------------------	
 			else if (clicledObj == scenarioController.rightArrow.gameobjCach) {
 				scenarioController.HideActiveBubbles();
-				scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("16_to4ka2_1", 0, true);
+				scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("16_to4ka2_1", mainTrackIdxForAnims, true);
 				SunAndMoonLooking("16_sledit_2_1");
 				// The second argument reuses the outbound camera clip "16_to4ka1_2", presumably
 				// played in reverse to return.
@@ -165,7 +165,7 @@ public class Branch9Scenario_Scene16 : BaseScenario10_17Controller {
 			//------------------------------------------------------------	
 			else if (clicledObj == scenarioController.leftArrowBubble.gameobjCach) {
 				scenarioController.HideActiveBubbles();
-				scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("16_to4ka3_1", 0, true);
+				scenarioController.PlayAnimationOnMainCharacterAndReturnToIdle("16_to4ka3_1", mainTrackIdxForAnims, true);
 				SunAndMoonLooking("16_sledit_3_1");
 				CameraAnimation.instance.PlayCameraAnimationByAnimationName("16_to4ka1_3", true);
 
@@ -186,10 +186,10 @@ public class Branch9Scenario_Scene16 : BaseScenario10_17Controller {
 		scenarioController.HideActiveBubbles();
 
 		SpineAnimationUtils.PlaySoundByEventName (mainCharacterAnimState, isSun ? "au_solnze" : "au_luna", 2);
-		mainCharacterAnimState.SetAnimation(0, "16_ay", false);
+		mainCharacterAnimState.SetAnimation(mainTrackIdxForAnims, "16_ay", false);
 		// Queued with a 5.5 second delay after "16_ay", which leaves room for the sun or moon to
 		// appear before the puzzled pose.
-		mainCharacterAnimState.AddAnimation(0, "ni4ego_ne_ponimayu", false, 5.5f);
+		mainCharacterAnimState.AddAnimation(mainTrackIdxForAnims, "ni4ego_ne_ponimayu", false, 5.5f);
 
 		SpineAnimationUtils.SetCallbackAfterAnimationComplete(mainCharacterAnimState, "16_ay", ()=> {
 
