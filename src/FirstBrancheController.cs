@@ -134,13 +134,13 @@ public class FirstBrancheController : BaseScenario10_17Controller
                             {
                                 scenarioController.ChangeActiveScenario(SceneController.EScenarioPart.STAR_MOVING_FOR_STAIRS);
                             });
-                    }, 0);
+                    }, mainTrackIdxForAnims);
                 break;
             case SceneController.EScenarioPart.STAR_MOVING_FOR_STAIRS:
                 // The rod skeleton must play "vstaet" on its track 0 together with the star, or
                 // the rod stays in the fishing pose.
                 starCharacter.state.SetAnimation(4, "vstaet", false);
-                starCharFishingRod.state.SetAnimation(0, "vstaet", false);
+                starCharFishingRod.state.SetAnimation(mainTrackIdxForAnims, "vstaet", false);
                 // Events during the star's walk move it behind the ladder (z 16) and make the
                 // hero's head follow it.
                 SpineAnimationUtils.RegisterAnimationEvent(starCharacter.state, "nazad_po_z",
@@ -199,7 +199,7 @@ public class FirstBrancheController : BaseScenario10_17Controller
                         mainCharacterAnimState.SetAnimation(SceneController.mainTrackIdxForAnims, "vzyal", false);
                         scenarioController.SetActiveSpeechBubbles(new SpeechBubbleController[] {scenarioController.upArrowBubble});
                     });
-                },0);
+                },mainTrackIdxForAnims);
                 break;
             case SceneController.EScenarioPart.MOVING_BY_STAIRS:
                 scenarioController.HideActiveBubbles();
@@ -215,7 +215,7 @@ public class FirstBrancheController : BaseScenario10_17Controller
                 {
                     scenarioController.SetIdleStateForMainCharacter();
                     starCharacter.state.SetAnimation(4, "zabiraet_lesenku", false);
-                    starCharFishingRod.state.SetAnimation(0, "zabiraet_lesenku", false);
+                    starCharFishingRod.state.SetAnimation(mainTrackIdxForAnims, "zabiraet_lesenku", false);
                     houseOnFirstBranch.state.SetAnimation(1, "zabiraet_lesenku", false);
                     // The state changes while the star is still pulling up the ladder. Its
                     // completion only restarts fishing.
@@ -301,13 +301,13 @@ public class FirstBrancheController : BaseScenario10_17Controller
     {
         starCharacter.state.SetAnimation(2, "riba4it_golova", true);
         starCharacter.state.SetAnimation(3, "riba4it", true);
-        starCharFishingRod.state.SetAnimation(0, "riba4it", true);
+        starCharFishingRod.state.SetAnimation(mainTrackIdxForAnims, "riba4it", true);
     }
 
     private void StopStarFishing()
     {
         starCharacter.state.ClearTrack(2);
-        starCharFishingRod.state.ClearTrack(0);
+        starCharFishingRod.state.ClearTrack(mainTrackIdxForAnims);
     }
 
     private void EyeClickedAfterLanding()
