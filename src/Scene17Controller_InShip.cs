@@ -37,10 +37,10 @@ public class Scene17Controller_InShip : BaseScenario10_17Controller
         Debug.Log("ActivateScenario");
         
         base.gameObject.SetActive(true);
-        sun.state.SetAnimation(0, HERO_IN_SHIP_ANIM, true);
+        sun.state.SetAnimation(mainTrackIdxForAnims, HERO_IN_SHIP_ANIM, true);
         SpineAnimationUtils.PlaySoundEvents(sun.state);
-        moon.state.SetAnimation(0, HERO_IN_SHIP_ANIM, true);
-        treasure.state.SetAnimation(0, HERO_IN_SHIP_ANIM, true);
+        moon.state.SetAnimation(mainTrackIdxForAnims, HERO_IN_SHIP_ANIM, true);
+        treasure.state.SetAnimation(mainTrackIdxForAnims, HERO_IN_SHIP_ANIM, true);
 
         //Anims//
         mainCharacterAnimState.ClearTracks();
