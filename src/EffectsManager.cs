@@ -67,8 +67,7 @@ public class EffectsManager : SafeInstanceMono_FindBeforeCreate<EffectsManager>
      */
     public T GetEffect<T>(string name) where T : InGameEffect
     {
-		T t = (T) effectsPool.GetObjectFromPoolByName(name);
-		return t;
+		return (T) effectsPool.GetObjectFromPoolByName(name);
 	}
 
 	public InGameEffect GetEffect(string name){
