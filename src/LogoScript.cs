@@ -49,7 +49,7 @@ public class LogoScript : MonoBehaviour
                 logoWindowsColorAnim.animationTime = logoFadeOutTIme;
                 logoWindowsColorAnim.useCurve = false;
 
-                logoWindowsColorAnim.Animate((Action)null, false);
+                logoWindowsColorAnim.Animate(null, false);
                 logoColorAnimation.Animate(() => {
 
                     
