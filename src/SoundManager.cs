@@ -136,8 +136,6 @@ public class SoundManager {
         return acquiredObject.audioSource;
     }
 
-    int k;
-
     public void FadeOutAndStopAllLoopedSoundsExceptBackground(float time) {
         AudioSource audioSource;
         List<AudioSource> playingAudioSource = null;
