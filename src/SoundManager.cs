@@ -246,7 +246,7 @@ public class SoundManager {
     public void SetBackgroundMusicVolumeWithSoundLvl(float volume) {
         if (backgroundMusic != null) {
             // Scales by the music level, e.g. 1 gives 0.5.
-            backgroundMusic.volume = volume * 0.5f;
+            backgroundMusic.volume = volume * MUSIC_SOUND_LVL;
         }
     }
 
