@@ -11,7 +11,7 @@ public class MusicFader : IPoolObject, IUpdatable {
     public FadeParamsBase fadeParams;
 
     protected BaseTimer timer;
-    protected float floatCache;
+    protected float fadeProgress;
     protected float soundLevel;
 
     protected Action<AudioSource> onFadeComplete;
@@ -59,7 +59,7 @@ public class MusicFader : IPoolObject, IUpdatable {
         fadeParams = _fadeParams;
         // Volume is applied once at progress zero before the timer starts, so the source does not
         // play a frame at its old level.
-        floatCache = 0f;
+        fadeProgress = 0f;
         UpdateVolumeChange();
         timer.Start(overTime);
     }
@@ -82,13 +82,13 @@ public class MusicFader : IPoolObject, IUpdatable {
     protected virtual void UpdateVolumeChange() {
         // With forward false the curve is read from its end back, e.g. progress 0.25 evaluates the
         // curve at 0.75.
-        current.volume = fadeParams.Evaluate(forward ? floatCache : 1f - floatCache) * soundLevel;
+        current.volume = fadeParams.Evaluate(forward ? fadeProgress : 1f - fadeProgress) * soundLevel;
     }
 
     public void Update() {
         if (timer.isActive) {
             timer.Update();
-            floatCache = timer.progress;
+            fadeProgress = timer.progress;
             UpdateVolumeChange();
             // Completion is checked right after the final volume write, so listeners see the end
             // volume.

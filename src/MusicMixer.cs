@@ -39,7 +39,7 @@ public class MusicMixer : MusicFader {
     protected override void UpdateVolumeChange() {
         // Previous is written before the base updates current, so both volumes come from the same
         // progress value.
-        previous.volume = fadeParams.Evaluate(1f - floatCache) * soundLevel;
+        previous.volume = fadeParams.Evaluate(1f - fadeProgress) * soundLevel;
         base.UpdateVolumeChange();
     }
 }
