@@ -50,15 +50,15 @@ public class ShowThankForPlaying : MonoBehaviour {
             timer.Update();
             // The curve maps timer progress to alpha; a curve running from 1 to 0 fades everything
             // out before the bubble appears.
-            float a = alphaFadeCurve.Evaluate(timer.progress);
+            float alpha = alphaFadeCurve.Evaluate(timer.progress);
             foreach (var item in allSkeletonsOnScene)
             {
-                item.skeleton.ChangeAlpha(a);
+                item.skeleton.ChangeAlpha(alpha);
             }
             foreach (var item in spriteRenderers)
             {
                 tempColor = item.spriteRenderer.color;
-                tempColor.a = a;
+                tempColor.a = alpha;
                 item.spriteRenderer.color = tempColor;
             }
 
