@@ -704,7 +704,7 @@ public class MainMenuController : MonoBehaviour
                 return;
             }
             _optionsMenuState++;
-            if ((int)_optionsMenuState > 3)
+            if ((int)_optionsMenuState > (int)OPTIONS_MENU_STATE.CREDITS)
             {
                 _optionsMenuState = OPTIONS_MENU_STATE.CHAPTERS;
             }
