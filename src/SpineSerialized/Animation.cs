@@ -477,12 +477,12 @@ namespace SpineSerialized
         }
 
         protected void AddToDataList<From, To>(From source, To serialized, DataListWithClassName<From, To> dataList,
-                                               ref int sourceIndex)
+                                               ref int dataListIndex)
             where To : SerializedCopy<From, To>
         {
             // The index is read before Add, so it must be the slot the new entry will take, e.g. 0
             // for the first timeline of that type.
-            sourceIndex = dataList.lastIndex;
+            dataListIndex = dataList.lastIndex;
             dataList.Add(SerializedCopy<From, To>.Create(serialized, source));
         }
 

@@ -115,11 +115,11 @@ namespace SpineSerialized
 		/// Reads lastIndex before Add, so the recorded index is the position the new item gets in
 		/// the list.
 		/// </summary>
-		protected void AddToDataList<From, To> (From source, To serialized ,DataListWithClassName<From, To> dataList, ref int sourceIndex , ref string className)
+		protected void AddToDataList<From, To> (From source, To serialized ,DataListWithClassName<From, To> dataList, ref int dataListIndex , ref string className)
 		where To : SerializedCopy<From, To>
 		{
 			className = dataList.getClassName;
-			sourceIndex = dataList.lastIndex;
+			dataListIndex = dataList.lastIndex;
 			dataList.Add(SerializedCopy<From, To>.Create(serialized, source));
 		}
 		
