@@ -294,7 +294,7 @@ namespace SpineSerialized
 		static int k;
 		
 		static int length;
-		static int length2;
+		static int rangesCount;
 		
 		/// <summary>
 		/// Expands the runs back into floats; for example, (0,3),(1,2) gives {0,0,0,1,1}.
@@ -303,14 +303,14 @@ namespace SpineSerialized
 		{
 			k = 0;
 			length = 0;
-			length2 = valuesRange.Length;
+			rangesCount = valuesRange.Length;
 			
-			for (i = 0; i < length2; i ++ )
+			for (i = 0; i < rangesCount; i ++ )
 				length += valuesRange[i].lenght;
 			
 			result = new float[length];
 			
-			for (i = 0; i < length2; i ++)
+			for (i = 0; i < rangesCount; i ++)
 			{
 				length = valuesRange[i].lenght;
 				
