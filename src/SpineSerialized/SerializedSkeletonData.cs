@@ -72,8 +72,6 @@ namespace SpineSerialized
 			}
 
 			
-			Stopwatch stopwatch = new Stopwatch();
-			stopwatch.Start();
 			
 			
 			cachedSkeletonData = new Spine.SkeletonData();
@@ -136,7 +134,6 @@ namespace SpineSerialized
 				cachedSkeletonData.defaultSkin = cachedSkeletonData.skins.Find((Spine.Skin skin) => skin.name == defaultSkin);
 			}
 		
-			stopwatch.Stop();
 			
 			return cachedSkeletonData;
 		}
