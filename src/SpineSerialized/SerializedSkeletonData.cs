@@ -4,7 +4,6 @@ using Spine;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Diagnostics;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace SpineSerialized
@@ -71,9 +70,6 @@ namespace SpineSerialized
 				return null;
 			}
 
-			
-			
-			
 			cachedSkeletonData = new Spine.SkeletonData();
 
 			// ---- Metadata ! ----//
@@ -134,7 +130,6 @@ namespace SpineSerialized
 				cachedSkeletonData.defaultSkin = cachedSkeletonData.skins.Find((Spine.Skin skin) => skin.name == defaultSkin);
 			}
 		
-			
 			return cachedSkeletonData;
 		}
 
