@@ -38,7 +38,6 @@ public class BranchSixScenario_Scene14 : BaseScenario10_17Controller
         scenarioController.ChangeActiveScenario (SceneController.EScenarioPart.BRANCH6_JUST_CAME);
     }
 
-    static System.Action tv;
     public override void Init(SceneController scenarioControllerVal)
     {
         if (inited) {
